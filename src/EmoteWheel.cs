@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Handles the gameobject instance of the emi wheel.
+/// </summary>
+public class EmoteWheel : MonoBehaviour
+{
+    /// <summary>
+    /// Animator reference for the wheel instance.
+    /// </summary>
+    public Animator AnimatorPtr;
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Handles rewards data for UI reward gems
+/// </summary>
+public class UIRewardGems : UIReward
+{
+}
