@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 
 //Put this script somewhere where it's never destroyed.
 //Usually we call it from our own preloader.

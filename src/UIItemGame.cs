@@ -1,16 +1,12 @@
 using UnityEngine;
-using Michsky.UI.ModernUIPack;
 using UnityEngine.UI;
 using TMPro;
-using UnityEngine.Networking;
 using System.Collections;
 using GoogleMobileAds.Api;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Spine.Unity;
 using GameSparks.Core;
-using Gemini;
 
 public class UIItemGame : MonoBehaviour, IInputHandler
 {

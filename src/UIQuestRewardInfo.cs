@@ -1,5 +1,4 @@
 using GameSparks.Core;
-using Interfaces;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using Lean.Localization;
 using GameSparks.Core;
 using GoogleMobileAds.Api;
 

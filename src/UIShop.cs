@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using Lean.Localization;
 using GoogleMobileAds.Api;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
