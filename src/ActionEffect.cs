@@ -40,6 +40,41 @@ public class ActionEffect : MonoBehaviour
 
     }
 
+    /// <summary>
+    /// Flies at the mage of the side in the target's targetID. When it lands, the dice in the
+    /// target's diceData are rolled for that side; each die gets its result label once it has
+    /// finished rolling, and the roll totals are refreshed.
+    /// </summary>
+    public void StartAnimate(GameSparks.Core.GSData target)
+    {
+        bool isPlayer = target.GetString("targetID") == GameSparksManager.Ins.PlayerID;
+        PlayerData side = isPlayer ? GameManager.ins.Player : GameManager.ins.Opponent;
+
+        StartCoroutine(PlayAnimation(side.AnimationPtr.transform.position, () =>
+        {
+            var dice = target.GetGSDataList("diceData");
+            if (dice == null)
+                return;
+
+            foreach (var diceData in dice)
+            {
+                // Run on DiceManager, so the roll goes on after this effect is destroyed.
+                DiceManager.ins.StartCoroutine(DiceManager.ins.PlayDice(diceData, rolled =>
+                {
+                    PlayerData player = GameManager.ins.Player, opponent = GameManager.ins.Opponent;
+                    player.IsWinning = player.GetTotalRolls() > opponent.GetTotalRolls();
+                    opponent.IsWinning = opponent.GetTotalRolls() > player.GetTotalRolls();
+                    if (GameManager.OnPlayerStatsUpdated != null)
+                        GameManager.OnPlayerStatsUpdated();
+
+                    UIDiceInfo infoPrefab = Resources.Load<UIDiceInfo>("Prefabs/Dice/DiceInfo");
+                    if (infoPrefab != null)
+                        Instantiate(infoPrefab, rolled.transform).SetData(rolled.Data);
+                }, isPlayer));
+            }
+        }));
+    }
+
     protected virtual void Destroy()
     {
         Destroy(gameObject);

@@ -27,7 +27,7 @@ public class AudioPlayer : MonoBehaviour {
         if (SFXSource != null) defaultSFXVolume = SFXSource.volume;
     }
 
-    public void SetMusic(AudioClip loopingClip, AudioClip introClip)
+    public void SetMusic(AudioClip loopingClip, AudioClip introClip = null)
     {
         // Asking again for the track already playing does nothing, so it does not start over.
         if(tempGroup.LoopingClip != null && tempGroup.LoopingClip == loopingClip)
@@ -147,6 +147,11 @@ public class AudioPlayer : MonoBehaviour {
             SFXSource.pitch = 1 + UnityEngine.Random.Range(-pitchRandomness, pitchRandomness);
             SFXSource.PlayOneShot(clip, 2f);
         }
+    }
+
+    public void PlaySFX(string path, float pitchRandomness = 0)
+    {
+        PlaySFX(Resources.Load(path) as AudioClip, pitchRandomness);
     }
 
     public void PlaySFXDelayed(AudioClip clip, float delay, float pitchRandomness = 0)

@@ -36,10 +36,10 @@ public class DiceAnimation : MonoBehaviour
     /// Faces are 1-based: result N reads entry N-1, so both lists need at least six entries for a
     /// six-sided die, and 0 throws.
     /// </summary>
-    public void RollDice(int refID, int result, Action<DiceAnimation> callback = null, bool playAnimation = true, bool isReroll = false)
+    public void RollDice(int value, Action<DiceAnimation> callback = null, bool playAnimation = true, bool isReroll = false)
     {
-        NumberMesh.transform.localEulerAngles = RollRotations[result - 1];
-        ShowNum.material.mainTexture = NumberTextures[result - 1];
+        NumberMesh.transform.localEulerAngles = RollRotations[value - 1];
+        ShowNum.material.mainTexture = NumberTextures[value - 1];
 
         if (playAnimation == true)
         {

@@ -115,6 +115,7 @@ public class DiceManager : MonoBehaviour {
         dieSpawned.transform.localScale = Vector3.one * 1.2f;
         dieSpawned.transform.localPosition = startPosition;
         dieSpawned.IsPlayerDice = isPlayerDice;
+        dieSpawned.name = "Dice " + dice.RefID;
 
         // The die is stored in its slot before rolling starts, so a second call with the same
         // RefID during the roll stops at the duplicate check.

@@ -33,7 +33,7 @@ public class GameDB : MonoBehaviour {
     public AudioClip SFX_cardReturnToHand;
     public AudioClip SFX_cardSelected;
     public AudioClip SFX_damageSpell;
-    public AudioClip SFX_diceHitEnemy;
+    public string SFX_diceHitEnemy = "SFX/diceHitEnemy";
     public AudioClip SFX_diceHitGround;
     public AudioClip SFX_diceRolled;
     public AudioClip SFX_diceSacrified;
@@ -53,6 +53,31 @@ public class GameDB : MonoBehaviour {
     public AudioClip SFX_statUpgraded;
 
     public AudioClip SFX_upgradePressed;
+
+    public string SFX_lifesteal = "SFX/lifesteal";
+    public string SFX_removeDice = "SFX/removeDice";
+    public string SFX_removeDice35start = "SFX/removeDice35start";
+    public string SFX_removeDiceEffect = "SFX/removeDiceEffect";
+    public string SFX_removeDiceReroll = "SFX/removeDiceReroll";
+    public string SFX_cardHeal = "SFX/cardHeal";
+    public string SFX_castDartingSwallow = "SFX/castDartingSwallow";
+    public string SFX_dartingSwallow = "SFX/dartingSwallow";
+
+    [Header("Particle Effects")]
+    public string PFX_trailPlayer = "PFX/trailPlayer";
+    public string PFX_lifestealProjectile = "PFX/lifestealProjectile";
+    public string PFX_lifestealReceivePlayer = "PFX/lifestealReceivePlayer";
+    public string PFX_removeDiceTrail = "PFX/removeDiceTrail";
+    public string PFX_removeDiceFreezeTrail = "PFX/removeDiceFreezeTrail";
+    public string PFX_removeDiceArcaneTrail = "PFX/removeDiceArcaneTrail";
+    public string PFX_procBlizzard = "PFX/procBlizzard";
+    public string PFX_partnerFallback = "PFX/partnerFallback";
+    public string PFX_diceDupTrail = "PFX/diceDupTrail";
+    public string PFX_removeDiceRerollTrail = "PFX/removeDiceRerollTrail";
+    public string PFX_cardForge = "PFX/cardForge";
+    public string PFX_cardForge_BaseRoot = "PFX/cardForge_BaseRoot";
+    public string PFX_statusNoRespite = "PFX/statusNoRespite";
+    public string PFX_statusRevive = "PFX/statusRevive";
 
     /// <summary>
     /// Static, so subscribers stay attached across scenes and must unsubscribe themselves.

@@ -500,6 +500,13 @@ public class GameManager : MonoBehaviour
 
         yield return StartCoroutine(UpdateTurnData(scriptData));
 
+        Player.IsWinning = Player.GetTotalRolls() > Opponent.GetTotalRolls();
+        Opponent.IsWinning = Opponent.GetTotalRolls() > Player.GetTotalRolls();
+        if (OnPlayerStatsUpdated != null)
+        {
+            OnPlayerStatsUpdated();
+        }
+
         // Turn ownership is taken from nextPlayer only after all animations and stat updates are
         // finished.
         IsItMyTurn = (nextPlayer == GameSparksManager.Ins.PlayerID);
@@ -1039,7 +1046,7 @@ public class GameManager : MonoBehaviour
                             for (int j = 0; j < 35; j++)
                             {
                                 GameObject removeDiceFast = Resources.Load("Prefabs/Actions/RemoveDicePart3") as GameObject;
-                                ImpactEffect removeDiceImpactFast = Resources.Load("Prefabs/Actions/RemoveDiceImpactNew") as ImpactEffect;
+                                ImpactEffect removeDiceImpactFast = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceImpactNew");
 
                                 GameObject ProjectilePtrB = null;
 
@@ -1075,7 +1082,7 @@ public class GameManager : MonoBehaviour
                             AudioPlayer.ins.PlaySFX(removeDiceSoundPath008);
 
                             GameObject removeDiceFreeze = Resources.Load(removeDiceParticlePath008) as GameObject;
-                            ImpactEffect removeDiceImpactFreeze = Resources.Load("Prefabs/Actions/RemoveDiceFreezeImpact") as ImpactEffect; // impact particle
+                            ImpactEffect removeDiceImpactFreeze = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceFreezeImpact"); // impact particle
 
                             if (isPlayer)
                             {
@@ -1129,7 +1136,7 @@ public class GameManager : MonoBehaviour
                             AudioPlayer.ins.PlaySFX(removeDiceSoundPath008, 0.3f);
 
                             GameObject removeDiceFreeze = Resources.Load(removeDiceParticlePath008) as GameObject;
-                            ImpactEffect removeDiceImpactFreeze = Resources.Load("Prefabs/Actions/RemoveDiceArcaneImpact") as ImpactEffect; // impact particle
+                            ImpactEffect removeDiceImpactFreeze = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceArcaneImpact"); // impact particle
 
                             if (isPlayer)
                             {
@@ -1191,7 +1198,7 @@ public class GameManager : MonoBehaviour
                             AudioPlayer.ins.PlaySFX(sporeShroudEffectSoundPath012, 0.3f);
 
                             GameObject removeDiceFreeze = Resources.Load(sporeShroudEffectParticlePath012) as GameObject;
-                            ImpactEffect removeDiceImpactFreeze = Resources.Load("Prefabs/Actions/RemoveDiceArcaneImpact") as ImpactEffect; // impact particle
+                            ImpactEffect removeDiceImpactFreeze = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceArcaneImpact"); // impact particle
 
                             if (isPlayer)
                             {
@@ -1427,6 +1434,7 @@ public class GameManager : MonoBehaviour
                         {
                             ProjectilePtr.StartAnimate(target);
                         }
+                        Summons.Add(new SummonObject(serverCard.CardID, target.GetString("targetID")));
 
                         break;
                     }
@@ -1509,7 +1517,7 @@ public class GameManager : MonoBehaviour
                         AudioPlayer.ins.PlaySFX(duplicateDiceSoundPath, 0.3f);
 
                         GameObject duplicateDiceFactory = Resources.Load(duplicateDiceParticlePath) as GameObject;
-                        ImpactEffect duplicateDiceImpactFactory = Resources.Load("Prefabs/Actions/DiceDuplicateImpact") as ImpactEffect; // impact particle
+                        ImpactEffect duplicateDiceImpactFactory = Resources.Load<ImpactEffect>("Prefabs/Actions/DiceDuplicateImpact"); // impact particle
 
                         if (isPlayer)
                         {
@@ -1571,7 +1579,7 @@ public class GameManager : MonoBehaviour
                         yield return new WaitForSeconds(0.7f);
 
                         GameObject rerollEffect = Resources.Load(rerollParticlePath) as GameObject;
-                        ImpactEffect rerollImpactEffect = Resources.Load("Prefabs/Actions/RemoveDiceArcaneImpact") as ImpactEffect;
+                        ImpactEffect rerollImpactEffect = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceArcaneImpact");
 
                         if (isPlayer)
                         {
@@ -1785,7 +1793,7 @@ public class GameManager : MonoBehaviour
                         AudioPlayer.ins.PlaySFX(summonSoundPath, 0.3f);
 
                         GameObject summonEffect = Resources.Load("Prefabs/Actions/darting_actual_particles") as GameObject;
-                        ImpactEffect dartingImpactEffect = Resources.Load("Prefabs/Actions/DartingSwallowImpact") as ImpactEffect;
+                        ImpactEffect dartingImpactEffect = Resources.Load<ImpactEffect>("Prefabs/Actions/DartingSwallowImpact");
 
                         yield return new WaitForSeconds(0.10f);
 
@@ -1807,7 +1815,7 @@ public class GameManager : MonoBehaviour
                         AudioPlayer.ins.PlaySFX(summonSoundPath, 0.3f);
 
                         GameObject summonEffect = Resources.Load("Prefabs/Actions/darting_actual_particles") as GameObject;
-                        ImpactEffect dartingImpactEffect = Resources.Load("Prefabs/Actions/DartingSwallowImpact") as ImpactEffect;
+                        ImpactEffect dartingImpactEffect = Resources.Load<ImpactEffect>("Prefabs/Actions/DartingSwallowImpact");
 
                         yield return new WaitForSeconds(0.10f);
 
@@ -1875,7 +1883,7 @@ public class GameManager : MonoBehaviour
                 if (noRespiteStatus != null)
                 {
                     GameObject crushOrb = Resources.Load("Prefabs/Cards/RemoveDiceTrail2") as GameObject;
-                    ImpactEffect removeDiceImpact = Resources.Load("Prefabs/Cards/RemoveDiceImpact") as ImpactEffect;
+                    ImpactEffect removeDiceImpact = Resources.Load<ImpactEffect>("Prefabs/Cards/RemoveDiceImpact");
 
                     GameObject removeDiceTrail = Instantiate(crushOrb, transform, false);
 
@@ -1902,7 +1910,7 @@ public class GameManager : MonoBehaviour
                 if (wickedLoyaltyStatus != null)
                 {
                     GameObject crushOrb = Resources.Load("Prefabs/Cards/RemoveDiceTrail2") as GameObject;
-                    ImpactEffect removeDiceImpact = Resources.Load("Prefabs/Cards/RemoveDiceImpact") as ImpactEffect;
+                    ImpactEffect removeDiceImpact = Resources.Load<ImpactEffect>("Prefabs/Cards/RemoveDiceImpact");
 
                     GameObject removeDiceTrail = Instantiate(crushOrb, transform, false);
 
@@ -2985,7 +2993,7 @@ public class GameManager : MonoBehaviour
         {
             if (Input.GetMouseButtonDown(0))
             {
-                if (CardHandManager.ins.modeType == CardHandManager.ModeType.CONTROL)
+                if (CardHandManager.ins.modeType == CardHandManager.ModeTypes.HAND)
                 {
                     if (CardHandManager.ins.controlType == CardHandManager.ControlTypes.CARDS)
                     {

@@ -37,7 +37,7 @@ public class UIProgressBar : MonoBehaviour
     /// <summary>
     /// The sign of val sets the direction; the value is stepped one unit per tick.
     /// </summary>
-    public void Add(float val, System.Action onFilled)
+    public void Add(float val, System.Action onFilled = null)
     {
         if (isRPBar)
             StartCoroutine(FillBar_RP(val, onFilled));

@@ -51,7 +51,7 @@ public class UIRewardPanel :MonoBehaviour
 		ContinueText.SetActive(false);
 	}
 
-	public void QueueReward(RewardData data, Action onMovedIn, Action onDismissed)
+	public void QueueReward(RewardData data, Action onMovedIn = null, Action onDismissed = null)
 	{
 		RewardContainer container = new RewardContainer 
 		{

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Listed in DiceManager.Minions.
+/// </summary>
+public class Minion : MonoBehaviour
+{
+}
