@@ -7,6 +7,8 @@ namespace GameSparks.Core
 {
     public abstract class GSTypedRequest<RequestType, ResponseType> where ResponseType : GSTypedResponse
     {
+        const float Latency = 0.1f;
+
         protected readonly GSRequestData request = new GSRequestData();
         private readonly Func<GSData, ResponseType> makeResponse;
 
@@ -16,6 +18,9 @@ namespace GameSparks.Core
             this.makeResponse = makeResponse;
         }
 
+        /// <summary>
+        /// The answer comes back after Latency seconds of game time, as over a network.
+        /// </summary>
         public void Send(Action<ResponseType> callback)
         {
             string json = request.JSON;
@@ -30,7 +35,7 @@ namespace GameSparks.Core
 
                 if (callback != null)
                     callback(response);
-            });
+            }, Latency);
         }
     }
 }

@@ -246,7 +246,9 @@ namespace UnityEngine
                     var m = Engine.FindMethod(c.GetType(), methodName, value);
                     if (m == null) continue;
                     received = true;
-                    Engine.Call(c, m, m.GetParameters().Length == 0 ? null : new[] { value });
+                    // A method that returns IEnumerator runs as a coroutine, as Unity does.
+                    if (Engine.Call(c, m, m.GetParameters().Length == 0 ? null : new[] { value }) is System.Collections.IEnumerator routine)
+                        Engine.StartRoutine((MonoBehaviour)c, routine, null);
                 }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
