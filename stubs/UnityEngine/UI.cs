@@ -190,10 +190,21 @@ namespace UnityEngine.UI
         public TextAnchor childAlignment;
     }
 
+    /// <summary>Lays its active children out in one row of cells, spacing apart, at the end of each
+    /// frame: the first at x = 0 (MiddleLeft) or the row centred (MiddleCenter).</summary>
     public class GridLayoutGroup : LayoutGroup
     {
         public Vector2 cellSize = new Vector2(100, 100);
         public Vector2 spacing;
+
+        void LateUpdate()
+        {
+            var row = new List<Transform>();
+            foreach (Transform child in transform) if (child.gameObject.activeSelf) row.Add(child);
+            float step = cellSize.x + spacing.x;
+            float start = childAlignment == TextAnchor.MiddleCenter ? -step * (row.Count - 1) / 2f : 0;
+            for (int i = 0; i < row.Count; i++) row[i].localPosition = new Vector3(start + i * step, 0, row[i].localPosition.z);
+        }
     }
 
     [RequireComponent(typeof(RectTransform))]
