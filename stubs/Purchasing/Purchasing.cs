@@ -123,6 +123,8 @@ namespace UnityEngine.Purchasing
 
         class Controller : IStoreController
         {
+            const float AnswerTime = 0.1f;
+
             readonly IStoreListener listener;
 
             public ProductCollection products { get; private set; }
@@ -133,7 +135,7 @@ namespace UnityEngine.Purchasing
                 products = new ProductCollection { all = all };
             }
 
-            /// <summary>Ends in OnPurchaseFailed on a later frame, unless StoreStandIn.PayNext was set.</summary>
+            /// <summary>Ends in OnPurchaseFailed after the store's answer time, unless StoreStandIn.PayNext was set.</summary>
             public void InitiatePurchase(string productId)
             {
                 Product product = products.WithID(productId);
@@ -151,7 +153,7 @@ namespace UnityEngine.Purchasing
                     product.receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"" + transaction + "\",\"ProductID\":\"" + product.definition.id + "\"}";
                     StoreStandIn.IssuedReceipts.Add(product.receipt);
                     listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
-                });
+                }, AnswerTime);
             }
         }
     }
