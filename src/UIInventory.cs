@@ -182,6 +182,7 @@ public class UIInventory : MonoBehaviour
             }
 
             CardContainer c = Instantiate(CardPrefab, CardAnchor, false);
+            c.SetData(cardData, null, 0, 0, false);
             // Slots 0-2 form the top row and slots 3-5 form a second row CardPosGap lower; each
             // page of six uses the same positions.
             Vector3 targetPos = new Vector3(space * 1.5f - (size / 2f) + gridSize * (x - (x >= 3 ? diff : 0)) + (gridSize / 2f), CardPosY - (x >= 3 ? CardPosGap : 0), 0);
