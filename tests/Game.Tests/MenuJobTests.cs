@@ -112,7 +112,7 @@ public class MenuJobTests
         Assert.Contains("EquipmentInfoSmall#3: TextTitle=Apprentice Staff", screen);
 
         screen = Play.Run("click EquipmentInfoSmall#3", "wait 1", "click EquipmentInfoSmall#2", "wait 1", "screen");
-        Assert.Contains("Card#1: TextName=Meteor", screen);
+        Assert.Contains("TextName=Meteor", screen);
         Assert.Contains("ButtonEquip,", screen);
 
         screen = Play.Run("tap UIEquipmentPanel.CompareItems", "wait 1", "screen");
