@@ -170,7 +170,10 @@ public class CardHandManager : MonoBehaviour
 
             if (modeType == ModeTypes.HAND && controlType == ControlTypes.DICE)
             {
-                if (hit.transform.GetComponent<DiceAnimation>() != null && onPicked != null)
+                // Only the player's own dice can be picked; the callback looks the die up in the
+                // player's rolls.
+                DiceAnimation die = hit.transform.GetComponent<DiceAnimation>();
+                if (die != null && die.IsPlayerDice && onPicked != null)
                 {
                     onPicked(hit.transform.gameObject);
                     return;
