@@ -278,7 +278,7 @@ namespace UnityEngine.SceneManagement
     {
         public static Scene GetActiveScene() => Engine.ActiveScene();
 
-        /// <summary>Builds the registered scene at the end of the current frame (at once when no frame runs).</summary>
+        /// <summary>Builds the registered scene at the end of the current frame (of the next one when no frame runs; the first scene at once).</summary>
         public static void LoadScene(int sceneBuildIndex) => Engine.LoadScene(sceneBuildIndex);
 
         public static void LoadScene(string sceneName)

@@ -523,7 +523,9 @@ namespace UnityEngine
                 return;
             }
             pendingScene = index;
-            if (!inFrame && deferDepth == 0) LoadPending();
+            // A press from the host comes between frames: its load waits for the end of the next
+            // frame, as a press inside a frame does in Unity. Only the first scene loads at once.
+            if (!inFrame && deferDepth == 0 && activeScene < 0) LoadPending();
         }
 
         static void LoadPending()
