@@ -433,7 +433,7 @@ public static class Scenes
         var info = NewPanel("Info", pm, true).transform;
         gm.PlayerStats = new[] { Add<UIPlayerStats>("PlayerStats", info), Add<UIPlayerStats>("OpponentStats", info) };
         gm.TextMyTurn = Text("TextMyTurn", info);
-        gm.TextActionInfo = Text("TextActionInfo", info);
+        gm.TextActionInfo = Text("TextActionInfo", info, "Pick one of your dice");
         gm.TextChallengeID = Text("TextChallengeID", info);
         gm.EndTurnButton = Btn("EndTurnButton", info, gm, "EndTurn");
         Btn("WithdrawButton", info, gm, "Withdraw");
@@ -659,11 +659,11 @@ public static class Scenes
     /// <summary>A tutorial step: with tap, a bubble that a tap on the background moves on; a pointer
     /// highlights a button whose press moves on; without tap the game goes on under it until the
     /// step's method moves on.</summary>
-    static Tutorial.Entry Step(string text, string method = null, Component pointer = null, bool tap = true)
+    static Tutorial.Entry Step(string text, string method = null, Component pointer = null, bool tap = true, string panel = null)
     {
         return new Tutorial.Entry
         {
-            Text = text, CustomMethod = method, PointerTarget = pointer == null ? null : pointer.transform, ShowPointer = pointer != null,
+            Text = text, CustomMethod = method, TargetPanel = panel, PointerTarget = pointer == null ? null : pointer.transform, ShowPointer = pointer != null,
             ActiveBGButton = tap && pointer == null, PassthroughBG = !tap || pointer != null, HideBackground = !tap
         };
     }
@@ -693,8 +693,8 @@ public static class Scenes
             Step("Tap to collect the rest of your rewards."),
             Step("Every battle ends with the item game."),
             Step("There you can win new equipment."),
-            Step("Good luck!"),
             Step("Collect your rewards.", "WaitTillMinigame", null, false),
+            Step("Good luck!"),
             Step("Roll two dice and land between the two numbers to win a prize.", "WaitTillMinigameRoll", null, false),
             Step("You won! Keep your prize.", null, itemGame.ButtonKeep.transform),
             Step("Let's wear it. Open EQUIPMENT.", null, equipment),
@@ -703,7 +703,9 @@ public static class Scenes
             Step("Scrap the items you don't need for materials."),
             Step("Materials upgrade your items."),
             Step("Let's equip your new item."),
-            Step("Tap the slot of your new item.", "HighlightItemCategory", null, false),
+            // The Keep press reloads the scene (the item game after a battle ends in QuitGame), so the
+            // tutorial always comes back here: the step opens the equipment screen itself.
+            Step("Tap the slot of your new item.", "HighlightItemCategory", null, false, "[Panel] Equipment"),
             Step("Tap your new item.", null, null, false),
             Step("Compare it with the item you wear.", "ItemsCompared", equipmentPanel.ButtonCompare),
             Step("Equip it!", null, equipmentPanel.CompareButtons.transform.Find("ButtonEquipCompared")),
