@@ -703,8 +703,8 @@ public static class Scenes
             Step("Scrap the items you don't need for materials."),
             Step("Materials upgrade your items."),
             Step("Let's equip your new item."),
-            // The Keep press reloads the scene (the item game after a battle ends in QuitGame), so the
-            // tutorial always comes back here: the step opens the equipment screen itself.
+            // Right after the battle the Keep press reloads the scene (that item game ends in
+            // QuitGame) and the tutorial resumes here, so the step opens the equipment screen itself.
             Step("Tap the slot of your new item.", "HighlightItemCategory", null, false, "[Panel] Equipment"),
             Step("Tap your new item.", null, null, false),
             Step("Compare it with the item you wear.", "ItemsCompared", equipmentPanel.ButtonCompare),
