@@ -22,13 +22,11 @@ public class BattleTests
         Play.Run("tap GameManager.FindMatch false", "wait 8");
     }
 
-    static void AiStats(string key, long value) => GameServer.State.GetGSData("ai").GetGSData("playerStats").BaseData[key] = value;
-
     /// <summary>An opponent without cards, who never rolls, and with this much health.</summary>
     static void WeakAi(long health)
     {
         GameServer.State.GetGSData("ai").BaseData["equipment"] = new List<object>();
-        AiStats("maxHealth", health);
+        GameServer.State.GetGSData("ai").GetGSData("playerStats").BaseData["maxHealth"] = health;
     }
 
     /// <summary>Half seconds of game time until the screen shows the text; the screen then.</summary>
