@@ -312,6 +312,10 @@ public static class Scenes
             equipmentData.Staffs.Add(new EquipmentAssets { ID = set });
             equipmentData.Islands.Add(new EquipmentAssets { ID = set });
         }
+        // A set's art for a slot: a blank sprite named after the part of the mage it goes on.
+        var slotParts = new[] { "Hat", "Robe", "Staff", "Isle" };
+        var slots = new[] { equipmentData.Hats, equipmentData.Robes, equipmentData.Staffs, equipmentData.Islands };
+        for (int i = 0; i < slots.Length; i++) slots[i].ForEach(a => a.Sprites.Add(new Sprite { name = slotParts[i] }));
         for (int i = 0; i < 5; i++)
         {
             equipmentData.Eyes.Add(new MageEyeSprites { eyesSprite = new Sprite { name = "eyes" + i }, eyesHurtSprite = new Sprite { name = "eyesHurt" + i }, eyesAngrySprite = new Sprite { name = "eyesAngry" + i }, eyesBlinkSprite = new Sprite { name = "eyesBlink" + i }, iconTint = Color.white });
@@ -331,6 +335,7 @@ public static class Scenes
         // The menu mage, which the equipment screen dresses too.
         var menuMage = Add<MageSetup>("MenuMage", null, -10, -2);
         menuMage.gameObject.AddComponent<EquipmentTester>();
+        foreach (var part in slotParts) Add<SpriteRenderer>(part, menuMage.transform);
 
         // The battle field: backgrounds, both mages, the dice and the hand.
         var field = Go("GameField");
