@@ -30,6 +30,9 @@ public static class LocationService
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+        // The test thread sleeps between frames while a lookup runs; the lookup's own work must not
+        // wait for the thread pool to grow.
+        ThreadPool.SetMinThreads(Math.Max(8, Environment.ProcessorCount), 8);
         new Thread(() => { while (true) Serve(listener.AcceptTcpClient()); }) { IsBackground = true }.Start();
     }
 

@@ -155,12 +155,19 @@ public class MenuTests
         Assert.Equal(5 * 0.75f / (1080f / 1920f), Camera.main.orthographicSize, 3);
         Assert.NotNull(Object.FindObjectOfType<PetSetup>().petSlot.Find("set_1(Clone)"));
 
+        Play.Run("tap EmoteTest.PlayEmote");
+        Assert.Equal("emote1", Object.FindObjectOfType<EmoteTest>().emote.CurrentState);
         Play.Run("key UpArrow");
         Assert.True(Object.FindObjectOfType<ExampleWheelController>().GetComponent<Rigidbody>().angularVelocity.x < 0);
         Play.Run("tap Callouts.DisplayCallout \"Spark\" \"Roll a d6\" true", "tap Callouts.DisplayCallout \"Bolt\" \"Roll a d10\" true");
         Assert.Equal(new Vector3(-80, 160, 0), UICalloutManager.ins.transform.GetChild(1).localPosition);
         Assert.Equal("Bolt\nRoll a d10", UICalloutManager.ins.transform.GetChild(1).GetComponent<UICalloutInfo>().TextTitle.text);
         Assert.Equal(new Vector2(0, -1), Object.FindObjectOfType<UIShopScroll>().Chains.material.mainTextureOffset);
+
+        // The battle field's background pans.
+        Play.Run("tap GameManager.FindMatch false", "wait 10");
+        var level = GameManager.ins.Levels.Single(l => l.activeInHierarchy).GetComponent<MeshRenderer>();
+        Assert.Equal(Time.time * 0.05f, level.material.mainTextureOffset.x, 3);
     }
 
     /// <summary>A full bar moves up a level (rank) and takes the next one's size from GameDB.</summary>
