@@ -43,10 +43,10 @@ public static class LocationService
         {
             var reader = new StreamReader(stream, Encoding.ASCII);
             while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-            string body = Answer ?? "";
-            string status = Answer == null ? "500 Internal Server Error" : "200 OK";
-            stream.Write(Encoding.UTF8.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/json\r\nContent-Length: "
-                + Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body));
+            string body = Answer;
+            stream.Write(Encoding.UTF8.GetBytes("HTTP/1.1 " + (body == null ? "500 Internal Server Error" : "200 OK")
+                + "\r\nContent-Type: application/json\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body ?? "")
+                + "\r\nConnection: close\r\n\r\n" + body));
         }
     }
 }
