@@ -1,7 +1,6 @@
 using System.Linq;
 using com.adjust.sdk;
 using GameSparks.Api;
-using GameSparks.Core;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
