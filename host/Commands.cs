@@ -28,8 +28,8 @@ public static class Game
 
     /// <summary>
     /// A fresh start, as a new process: the engine, the server and the other stand-ins reset, the game's
-    /// static state back to its initial values; then the scenes are registered, "intro" is loaded and
-    /// one frame runs.
+    /// static state back to its initial values; then the scenes are registered and "intro" is loaded.
+    /// Its first frame runs with the first command, so a test may set PlayerPrefs before it.
     /// </summary>
     public static void Boot()
     {
@@ -47,7 +47,6 @@ public static class Game
         };
         Scenes.Register();
         SceneManager.LoadScene("intro");
-        Commands.Frame();
     }
 
     /// <summary>Runs one command line; returns what it prints (the screen, a note or an error), or "".</summary>

@@ -5,6 +5,7 @@ using UnityEngine;
 
 Game.Echo = Console.WriteLine;
 Game.Boot();
+Commands.Frame();
 string line;
 while (!Player.QuitRequested && (line = Console.ReadLine()) != null)
 {

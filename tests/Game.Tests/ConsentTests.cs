@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -104,12 +103,9 @@ public class ConsentTests : IDisposable
     {
         LocationService.Answer = answer;
         Game.Boot();
+        // A later launch: the intro starts over the saved state.
         if (savedBefore != null)
-        {
-            // A later launch: the intro starts again over the saved state.
             PlayerPrefs.SetString(PrivacyConsentHandler.playerPrefKey, savedBefore);
-            SceneManager.LoadScene("intro");
-        }
         Play.Run("wait 2");
         foreach (string button in buttons.Split(' ', StringSplitOptions.RemoveEmptyEntries))
             Play.Run("tap ConsentPopup." + button);
