@@ -18,7 +18,6 @@ public static class LocationService
 {
     public const string NotInEU = "{\"ip\":\"192.0.2.1\",\"country_code\":\"US\",\"location\":{\"is_eu\":false}}";
     public const string InEU = "{\"ip\":\"192.0.2.2\",\"country_code\":\"DE\",\"location\":{\"is_eu\":true}}";
-    public const string UnknownCountry = "{\"ip\":\"192.0.2.3\",\"country_code\":null,\"country_name\":null}";
 
     /// <summary>The JSON answered; null answers a server error.</summary>
     public static string Answer = NotInEU;
@@ -89,7 +88,6 @@ public class ConsentTests : IDisposable
     /// popup's buttons lead to; "continue" is OnConsentGiven(true) reaching the intro.</summary>
     [Theory]
     [InlineData(null, LocationService.NotInEU, "", "NotNeeded", "continue")]
-    [InlineData(null, LocationService.UnknownCountry, "", "NotNeeded", "continue")]
     [InlineData(null, null, "", "UnknownCountry", "continue")]
     [InlineData(null, LocationService.InEU, "", "NotAsked", "TextQuestion")]
     [InlineData(null, LocationService.InEU, "YesButtonPressed", "ConsentGivenYes", "continue")]

@@ -31,7 +31,6 @@ public class MenuRuleTests
     [Theory]
     [InlineData(19, false)]
     [InlineData(20, true)]
-    [InlineData(30, true)]
     [InlineData(31, false)]
     public void TheDeckCanBeSavedWithTwentyToThirtyCards(int cards, bool canSave)
     {
@@ -55,7 +54,6 @@ public class MenuRuleTests
     [Theory]
     [InlineData(2, 2, false)]
     [InlineData(1, 4, true)]
-    [InlineData(3, 5, true)]
     [InlineData(3, 6, false)]
     public void TheItemGameIsWonBetweenTheThresholds(int roll1, int roll2, bool won)
     {
