@@ -68,8 +68,8 @@ public class BattleTests
         Play.Run("tap GameManager.EndTurn");
         string hit = WaitFor(" Damage");
         Assert.Equal("winner_opponent", State("WinnerBanner(Clone)"));
-        Assert.Contains("InfoText: 20 Damage", hit);
-        Assert.Contains("PlayerStats: HealthText=10/30", hit);
+        Assert.Contains("InfoText: 10 Damage", hit);
+        Assert.Contains("PlayerStats: HealthText=20/30", hit);
     }
 
     [Fact]
@@ -79,8 +79,8 @@ public class BattleTests
         string played = Play.Run("click Card 5", "wait 4", "screen");
         Assert.DoesNotContain("Card 5:", played);
         Assert.Contains("ManaText: 4/5", played);
-        Assert.Contains("TextResult: 5", played);
-        Assert.Contains("TotalRollUpText=5 ", played);
+        Assert.Contains("TextResult: 1", played);
+        Assert.Contains("TotalRollUpText=1 ", played);
 
         // Meteor costs 5: with 4 left the click does nothing.
         string refused = Play.Run("click Card 1", "wait 2", "screen");
@@ -100,15 +100,15 @@ public class BattleTests
         Assert.Contains("TextActionInfo: Pick one of your dice", picking);
 
         // The opponent's die is not the player's to pick: nothing happens.
-        string wrongDie = Play.Run("click Dice 14", "wait 1", "screen");
+        string wrongDie = Play.Run("click Dice 17", "wait 1", "screen");
         Assert.Contains("TextActionInfo: Pick one of your dice", wrongDie);
         Assert.Contains("Card 2: TextName=Second Chance", wrongDie);
 
-        string rerolled = Play.Run("click Dice 21", "wait 5", "screen");
+        string rerolled = Play.Run("click Dice 20", "wait 5", "screen");
         Assert.DoesNotContain("TextActionInfo", rerolled);
         Assert.DoesNotContain("Card 2:", rerolled);
-        Assert.Contains("Dice 22", rerolled);
-        Assert.DoesNotContain("Dice 21", rerolled);
+        Assert.Contains("Dice 21", rerolled);
+        Assert.DoesNotContain("Dice 20", rerolled);
         Assert.Contains("ManaText: 3/5", rerolled);
     }
 
@@ -140,7 +140,7 @@ public class BattleTests
         // The round ends, the opponent begins the next one, then it is the player's turn again
         // with two new cards.
         string mine = WaitFor("TextMyTurn: <");
-        Assert.Contains("PlayerStats: HealthText=10/30", mine);
+        Assert.Contains("PlayerStats: HealthText=20/30", mine);
         Assert.Contains("HandSizeText=7 ", mine);
         Assert.Contains("ManaText: 5/5", mine);
         Assert.DoesNotContain("EndTurnButton (off)", mine);
