@@ -13,13 +13,10 @@ namespace GameSparks.Api
         /// </summary>
         static Dictionary<string, object> Authenticate(string source)
         {
-            bool newPlayer = State.GetBoolean("newPlayer") ?? false;
-            Set(State, "newPlayer", false);
             string displayName = State.GetGSData("displayNames").GetString(source);
             return Obj("@class", ".AuthenticationResponse",
                 "userId", PlayerId,
-                "displayName", displayName,
-                "newPlayer", newPlayer);
+                "displayName", displayName);
         }
 
         static Dictionary<string, object> ChangeUserDetails(GSData request)

@@ -19,11 +19,6 @@ namespace GameSparks.Api.Responses
         {
             get { return BaseData.GetString("displayName"); }
         }
-
-        public bool? NewPlayer
-        {
-            get { return BaseData.GetBoolean("newPlayer"); }
-        }
     }
 
     public class ChangeUserDetailsResponse : GSTypedResponse

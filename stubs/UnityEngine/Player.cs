@@ -39,8 +39,6 @@ namespace UnityEngine
         /// <summary>Game time of one frame; Time.deltaTime.</summary>
         public static float FrameTime { get; set; } = DefaultFrameTime;
 
-        /// <summary>Frames run since the start (or the last Reset); Time.frameCount.</summary>
-        public static int FrameCount => Engine.frame;
 
         /// <summary>Raised once per frame after the scripts' Update and coroutines.</summary>
         public static event Action Updated;
