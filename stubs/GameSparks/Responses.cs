@@ -92,25 +92,10 @@ namespace GameSparks.Api.Responses
             get { return new GSEnumerable<_LeaderboardData>(LeaderboardDataResponse.Entries(BaseData).ConvertAll(d => new _LeaderboardData(d))); }
         }
 
-        public class _LeaderboardData : GSTypedResponse
+        public class _LeaderboardData : LeaderboardDataResponse._LeaderboardData
         {
             public _LeaderboardData(GSData data) : base(data)
             {
-            }
-
-            public long? Rank
-            {
-                get { return BaseData.GetLong("rank"); }
-            }
-
-            public string UserId
-            {
-                get { return BaseData.GetString("userId"); }
-            }
-
-            public string UserName
-            {
-                get { return BaseData.GetString("userName"); }
             }
         }
     }
