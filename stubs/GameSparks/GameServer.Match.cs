@@ -122,7 +122,7 @@ namespace GameSparks.Api
             public readonly string Id;
             public readonly Side Human, Ai;
 
-            readonly GSData rules;
+            readonly GSData rules, ai;
             readonly bool tutorial;
             int round = 1, part = 1, messageID, actionID, turnSerial, lastRef;
             string lastAction = "TurnInitialized";
@@ -132,8 +132,8 @@ namespace GameSparks.Api
 
             /// <summary>
             /// The player from the account's stats and worn items (in a tutorial the data's
-            /// tutorialDeck, dealt in order); the opponent from the data's "ai". Both get their
-            /// first hand.
+            /// tutorialDeck, dealt in order); the opponent from the data's "ai" (in a tutorial its
+            /// "trainingAi"). Both get their first hand.
             /// </summary>
             public Match()
             {
@@ -165,7 +165,7 @@ namespace GameSparks.Api
                     }
                 }
 
-                GSData ai = State.GetGSData("ai");
+                ai = State.GetGSData(tutorial ? "trainingAi" : "ai");
                 GSData aiStats = ai.GetGSData("playerStats");
                 Ai = new Side
                 {
@@ -203,7 +203,6 @@ namespace GameSparks.Api
             public void Start()
             {
                 first = next = Human;
-                GSData ai = State.GetGSData("ai");
                 var equipped = new List<object>();
                 foreach (object o in Inventory)
                 {

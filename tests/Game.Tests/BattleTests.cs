@@ -215,7 +215,6 @@ public class BattleTests
     {
         Play.ToMenu();
         GameServer.Random = new System.Random(1);
-        WeakAi(8);
         Assert.Contains("TutorialText: Welcome to the arena, apprentice!", Play.Run("tap GameManager.ResetTutorial", "wait 4", "screen"));
         string battle = Play.Run("tap Tutorial.TapToContinue", "wait 1", "tap GameManager.FindMatch false", "wait 9", "screen");
         Assert.Contains("TutorialText: Your cards are at the bottom.", battle);
