@@ -476,6 +476,15 @@ public static class Commands
 
         if (GameDB.ins != null)
             sb.AppendLine("Counters: gems " + GameDB.ins.Currency1 + ", materials " + GameDB.ins.CraftingMat1 + "/" + GameDB.ins.CraftingMat2 + "/" + GameDB.ins.CraftingMat3);
+        if (Player.Labels.Count > 0) sb.AppendLine("Labels: " + string.Join(", ", Player.Labels));
+
+        // What each mage wears: the sprite on each of its parts, the battle mages under their controller's name.
+        foreach (var mage in shown.Select(g => g.GetComponent<MageSetup>()).Where(m => m != null))
+        {
+            var owner = mage.GetComponentInParent<AnimationController>();
+            var parts = mage.GetComponentsInChildren<SpriteRenderer>().Where(r => r.sprite != null).Select(r => r.name + "=" + r.sprite.name);
+            sb.AppendLine("Mage " + Label(owner != null ? owner.gameObject : mage.gameObject) + ": " + string.Join(", ", parts));
+        }
 
         var buttons = shown.Where(g => g.GetComponent<Button>() != null && g.GetComponent<ButtonWire>() != null)
             .Select(g => Label(g) + (Pressable(g) == null ? "" : " (off)"));

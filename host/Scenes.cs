@@ -49,6 +49,9 @@ public static class Scenes
     static GameObject fakeHolder, gemFanfare, healEffect, rollUpEffect, powerUpEffect, diceExplosion, diceImpact;
     static bool buttonSound;
 
+    /// <summary>The parts of a mage that the equipment sets dress (hat, robe, staff, island).</summary>
+    static readonly string[] slotParts = { "Hat", "Robe", "Staff", "Isle" };
+
     /// <summary>Builds the prefabs and registers the scenes (build index 0 intro, 1 playground).</summary>
     public static void Register()
     {
@@ -312,10 +315,9 @@ public static class Scenes
             equipmentData.Staffs.Add(new EquipmentAssets { ID = set });
             equipmentData.Islands.Add(new EquipmentAssets { ID = set });
         }
-        // A set's art for a slot: a blank sprite named after the part of the mage it goes on.
-        var slotParts = new[] { "Hat", "Robe", "Staff", "Isle" };
+        // A set's art for a slot: a blank sprite named after the set and the part of the mage it goes on.
         var slots = new[] { equipmentData.Hats, equipmentData.Robes, equipmentData.Staffs, equipmentData.Islands };
-        for (int i = 0; i < slots.Length; i++) slots[i].ForEach(a => a.Sprites.Add(new Sprite { name = slotParts[i] }));
+        for (int i = 0; i < slots.Length; i++) slots[i].ForEach(a => a.Sprites.Add(new Sprite { name = a.ID + " " + slotParts[i] }));
         for (int i = 0; i < 5; i++)
         {
             equipmentData.Eyes.Add(new MageEyeSprites { eyesSprite = new Sprite { name = "eyes" + i }, eyesHurtSprite = new Sprite { name = "eyesHurt" + i }, eyesAngrySprite = new Sprite { name = "eyesAngry" + i }, eyesBlinkSprite = new Sprite { name = "eyesBlink" + i }, iconTint = Color.white });
@@ -538,6 +540,7 @@ public static class Scenes
         var mage = ac.MagePtr = Add<Animator>("Mage", island.transform);
         mage.gameObject.AddComponent<PlayerController>();
         mage.gameObject.AddComponent<MageAnimation>().eyes = setup.Eyes = Add<SpriteRenderer>("Eyes", mage.transform);
+        foreach (var part in slotParts) Add<SpriteRenderer>(part, mage.transform);
         Go("HealthBar", mage.transform);
         ac.Emote = Add<EmoteController>("Emote", ac.transform, 0, 2);
         var emoteAnimator = ac.Emote.AnimatorPtr = ac.Emote.gameObject.AddComponent<Animator>();

@@ -9,6 +9,6 @@ using UnityEngine;
 public class EquipmentAssets
 {
     public string ID;
-    // Each sprite replaces the one on the mage's part of the same name.
+    // Each sprite replaces the one on the mage's part whose name ends the sprite's name.
     public List<Sprite> Sprites = new List<Sprite>();
 }

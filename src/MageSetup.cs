@@ -121,7 +121,8 @@ public class MageSetup : MonoBehaviour
     }
 
     /// <summary>
-    /// Each sprite of the set goes on the part (a SpriteRenderer under this mage) of the same name.
+    /// Each sprite of the set goes on the part (a SpriteRenderer under this mage) whose name ends
+    /// the sprite's name (set_2's "set_2 Staff" on "Staff").
     /// </summary>
     public void UpdatePlayer(EquipmentAssets assets)
     {
@@ -133,7 +134,7 @@ public class MageSetup : MonoBehaviour
         {
             foreach (SpriteRenderer part in parts)
             {
-                if (part.name == sprite.name)
+                if (sprite.name.EndsWith(part.name))
                 {
                     part.sprite = sprite;
                 }

@@ -237,8 +237,11 @@ namespace UnityEngine
 
     public class GUI
     {
-        /// <summary>Nothing is drawn: the player has no screen.</summary>
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        /// <summary>The texts that Label drew in the latest frame (Player.Labels).</summary>
+        internal static readonly List<string> labels = new List<string>();
+
+        /// <summary>No pixels are drawn (the player has no screen): the text is kept for the frame.</summary>
+        public static void Label(Rect position, string text, GUIStyle style) => labels.Add(text);
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -107,8 +107,11 @@ namespace UnityEngine
         /// and arrays of engine types become empty. Fields of the project's own types are not touched.</summary>
         public static void FillBlanks(GameObject root) => Engine.FillBlanks(root);
 
+        /// <summary>The texts that GUI.Label drew in the latest frame.</summary>
+        public static IReadOnlyList<string> Labels => GUI.labels;
+
         /// <summary>Destroys every object (OnDisable/OnDestroy as when the player closes), and clears PlayerPrefs,
-        /// scenes, resources, animation events, time, frame count, FrameTime, the schedule, Invoke calls,
+        /// scenes, resources, animation events, GUI labels, time, frame count, FrameTime, the schedule, Invoke calls,
         /// input, QuitRequested and Exceptions. Output and Updated subscribers stay.</summary>
         public static void Reset() => Engine.Reset();
 
@@ -172,6 +175,7 @@ namespace UnityEngine
                 RunAnimationEvents();
                 Player.RaiseUpdated();
                 SendToAll("LateUpdate");
+                GUI.labels.Clear();
                 SendToAll("OnGUI");
                 EndOfFrame();
             }
@@ -798,6 +802,7 @@ namespace UnityEngine
             placeholders.Clear();
             animationEvents.Clear();
             pendingEvents.Clear();
+            GUI.labels.Clear();
             defaultCamera = null;
             time = 0;
             frame = 0;

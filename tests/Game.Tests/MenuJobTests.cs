@@ -122,6 +122,7 @@ public class MenuJobTests
         screen = Play.Run("tap UIEquipmentPanel.EquipCard", "wait 1", "tap UIEquipmentPanel.GoBack", "wait 1", "screen");
         Assert.Contains("EquipmentInfoSmall#3: TextTitle=Ember Staff", screen);
         Assert.Contains("TextTotalDamage: 15", screen);
+        Assert.Contains("Staff=set_1 Staff", screen);
         Assert.True(Owned(10).GetBoolean("isEquipped"));
         Assert.False(Owned(3).GetBoolean("isEquipped"));
     }
@@ -173,9 +174,8 @@ public class MenuJobTests
     {
         ToMenu();
 
-        Play.Run("tap GameManager.OpenEquipmentScreen", "wait 1", "tap MageEyeSelect.SwitchEyes false", "tap MageSkinSelect.SwitchSkin true", "wait 1");
-        Assert.Equal("eyes2", GameManager.ins.MenuMageSetup.Eyes.sprite.name);
-        Assert.Equal("head4", GameManager.ins.MenuMageSetup.Head.sprite.name);
+        Assert.Contains("Eyes=eyes2, Head=head4", Play.Run("tap GameManager.OpenEquipmentScreen", "wait 1", "tap MageEyeSelect.SwitchEyes false",
+            "tap MageSkinSelect.SwitchSkin true", "wait 1", "screen"));
 
         Assert.Contains("[Panel] Main (current)", Play.Run("tap UIEquipmentPanel.Exit", "wait 1", "screen"));
         Assert.Equal(2, GameServer.State.GetInt("eyeID"));

@@ -10,9 +10,7 @@ public class MenuTests
     static void Wear(int refID, bool equipped) =>
         GameServer.State.GetGSData("inventory").GetGSDataList("equipment").First(e => e.GetInt("refID") == refID).BaseData["isEquipped"] = equipped;
 
-    static Sprite Art(string setID, EquipmentData.EquipmentTypes slot) => EquipmentDataManager.ins.GetAssets(setID, slot).Sprites[0];
-
-    static Sprite MenuMagePart(string part) => GameManager.ins.MenuMage.transform.Find(part).GetComponent<SpriteRenderer>().sprite;
+    static string MenuMage() => Play.Run("screen").Split('\n').First(l => l.StartsWith("Mage MenuMage:"));
 
     [Fact]
     public void J3_LoginFillsTheMainMenuFromTheAccount()
@@ -31,8 +29,7 @@ public class MenuTests
         Assert.Contains("Bars: BarXP 40/200, BarRP 30/100", menu);
         Assert.Contains("Counters: gems 321, materials 20/5/1", menu);
         Assert.DoesNotContain("(off)", menu);
-        Assert.Same(Art("set_1", EquipmentData.EquipmentTypes.HAT), MenuMagePart("Hat"));
-        Assert.Same(Art("default", EquipmentData.EquipmentTypes.ROBE), MenuMagePart("Robe"));
+        Assert.Contains("Hat=set_1 Hat, Robe=default Robe", MenuMage());
         Assert.NotNull(GameManager.ins.MenuMageSetup.PetSlot.Find("default(Clone)"));
     }
 
@@ -137,12 +134,13 @@ public class MenuTests
     public void J31_SceneToolsRunWhereTheScenePlacesThem()
     {
         Play.ToMenu();
-        Play.Run("key N");
-        Assert.Same(Art("set_2", EquipmentData.EquipmentTypes.STAFF), MenuMagePart("Staff"));
-        for (int i = 0; i < 11; i++) Play.Run("key N");
-        Assert.Same(Art("set_1", EquipmentData.EquipmentTypes.HAT), MenuMagePart("Hat"));
+        Assert.Contains("Labels: 30 fps", Play.Run("screen"));
         Play.Run("key R");
-        Assert.Contains(EquipmentDataManager.ins.Islands, a => a.ID != "default" && a.Sprites[0] == MenuMagePart("Isle"));
+        Assert.DoesNotContain("default", MenuMage());
+        Play.Run("key N");
+        Assert.Contains("Hat=set_2 Hat, Robe=set_2 Robe, Staff=set_2 Staff, Isle=set_2 Isle", MenuMage());
+        for (int i = 0; i < 11; i++) Play.Run("key N");
+        Assert.Contains("Hat=set_1 Hat", MenuMage());
 
         var diceTest = Object.FindObjectOfType<DiceTest>();
         diceTest.result = 3;
