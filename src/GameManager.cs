@@ -948,23 +948,26 @@ public class GameManager : MonoBehaviour
                         {
                             yield return new WaitForSeconds(0.35f);
                             var serverCardPlayed = cardPlayed.GetInt("refID");
-                            // Precondition: the played refID is in the local hand, as tempCard is
-                            // used without a check.
+                            // A PlayCard answer (this card's or a later card's tempHand) may have
+                            // taken the card out of the hand already; then it is not charged again.
                             var tempCard = hand.Find(c => c.RefID == serverCardPlayed);
-                            // The position is read before UpdateHand rebuilds the hand, so the
-                            // destroy effect appears where the card was.
-                            var tempPos = tempCard.UIPtr.transform.localPosition;
-                            hand.Remove(tempCard);
-                            UpdateHand();
-                            Player.CurMana -= tempCard.Mana;
-
-                            if (OnPlayerStatsUpdated != null)
+                            if (tempCard != null)
                             {
-                                OnPlayerStatsUpdated();
-                            }
+                                // The position is read before UpdateHand rebuilds the hand, so the
+                                // destroy effect appears where the card was.
+                                var tempPos = tempCard.UIPtr.transform.localPosition;
+                                hand.Remove(tempCard);
+                                UpdateHand();
+                                Player.CurMana -= tempCard.Mana;
 
-                            GameObject go = Instantiate(Resources.Load("Prefabs/Cards/CardDestroyer") as GameObject);
-                            go.transform.localPosition = tempPos;
+                                if (OnPlayerStatsUpdated != null)
+                                {
+                                    OnPlayerStatsUpdated();
+                                }
+
+                                GameObject go = Instantiate(Resources.Load("Prefabs/Cards/CardDestroyer") as GameObject);
+                                go.transform.localPosition = tempPos;
+                            }
 
                             yield return new WaitForSeconds(0.25f);
                         }

@@ -89,6 +89,16 @@ public class BattleTests
     }
 
     [Fact]
+    public void ASecondCardPlayedBeforeTheFirstHasPlayedSpendsBoth()
+    {
+        ToMatch(3);
+        // Mend's answer brings the hand without Spark before Spark's turn message plays.
+        string played = Play.Run("click Card 5", "click Card 3", "wait 6", "screen");
+        Assert.Contains("HandSizeText=3 ", played);
+        Assert.Contains("ManaText: 2/5", played);
+    }
+
+    [Fact]
     public void DicePickingCardRerollsTheDieOfThePlayerThatIsClicked()
     {
         ToMatch(11);
