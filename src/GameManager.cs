@@ -357,9 +357,12 @@ public class GameManager : MonoBehaviour
                     {
                         if (messageWaitedCount >= maxMessageWaitCount) //Didn't actually find the right message
                         {
-                            if (messageID <= curMessageID)
+                            if (messageID <= curMessageID && messageID != -1)
                             {
                                 Debug.LogError("Lost message is smaller or equal to the current message. Don't process!");
+                                messageWaitedCount = 0;
+                                actionQueue.RemoveAt(0);
+                                continue;
                             }
                         }
                         messageWaitedCount = 0;

@@ -307,6 +307,12 @@ public class BattleTests
         Deliver(8, 8);
         Assert.Equal("OpponentStats: HealthText=9/30", OpponentHealth("wait 1"));
         Assert.Equal("OpponentStats: HealthText=8/30", OpponentHealth("wait 1.5"));
+
+        // An old one, 5 after 8, is dropped once the wait runs out, and 9 then plays at once.
+        Deliver(5, 30);
+        Assert.Equal("OpponentStats: HealthText=8/30", OpponentHealth("wait 2.5"));
+        Deliver(9, 7);
+        Assert.Equal("OpponentStats: HealthText=7/30", OpponentHealth("wait 0.5"));
     }
 
     [Fact]
