@@ -40,6 +40,7 @@ public class UITimer : MonoBehaviour
         var sparkEmission = TimerSparks.emission;
         sparkEmission.rateOverTime = 20;
 
+        StopAllCoroutines();
         StartCoroutine(UpdateTimer());
     }
     /// <summary>
@@ -57,6 +58,7 @@ public class UITimer : MonoBehaviour
         }
         else
         {
+            StopAllCoroutines();
             StartCoroutine(UpdateTimer());
         }
     }
