@@ -657,7 +657,7 @@ public class GameManager : MonoBehaviour
         #endregion
         // Only a finished round, while the local player can act, clears drawnInitialHand and lets
         // DrawCards run again.
-        if (IsItMyTurn && Player.CanAct) {
+        if (nextPlayer == GameSparksManager.Ins.PlayerID && Player.CanAct) {
             if (data.ContainsKey("winner")) {
                 drawnInitialHand = false;
             }
@@ -729,7 +729,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     private IEnumerator HandleEndedTurn(GSData data)
     {
-        if (IsItMyTurn && Player.CanAct)
+        if (nextPlayer == GameSparksManager.Ins.PlayerID && Player.CanAct)
             UIInfoTextManager.ins.ShowText("Your turn", UIInfoTextManager.InfoType.GENERAL, Color.white);
 
         if (data.ContainsKey("winner"))
@@ -1114,7 +1114,7 @@ public class GameManager : MonoBehaviour
                                 GameObject ProjectilePtrD = null;
 
                                 GameObject removeDicePart = Resources.Load("Prefabs/Actions/removedice_008_cast") as GameObject;
-                                Instantiate(removeDicePart, Player.AnimationPtr.MagePtr.transform, false);
+                                removeDicePart = Instantiate(removeDicePart, Player.AnimationPtr.MagePtr.transform, false);
                                 var anim = removeDicePart.GetComponent<Animator>();
                                 if (anim)
                                     anim.Play("OpponentAnim");
@@ -1174,7 +1174,7 @@ public class GameManager : MonoBehaviour
                                 GameObject ProjectilePtrD = null;
 
                                 GameObject removeDicePart = Resources.Load("Prefabs/Actions/removedice_009_cast") as GameObject;
-                                Instantiate(removeDicePart, Player.AnimationPtr.MagePtr.transform, false);
+                                removeDicePart = Instantiate(removeDicePart, Player.AnimationPtr.MagePtr.transform, false);
                                 var anim = removeDicePart.GetComponent<Animator>();
                                 if (anim)
                                     anim.Play("OpponentAnim");
@@ -1238,7 +1238,7 @@ public class GameManager : MonoBehaviour
                                 GameObject ProjectilePtrD = null;
 
                                 GameObject removeDicePart = Resources.Load("Prefabs/Actions/removedice_009_cast") as GameObject;
-                                Instantiate(removeDicePart, Player.AnimationPtr.MagePtr.transform, false);
+                                removeDicePart = Instantiate(removeDicePart, Player.AnimationPtr.MagePtr.transform, false);
                                 var anim = removeDicePart.GetComponent<Animator>();
                                 if (anim)
                                     anim.Play("OpponentAnim");
@@ -1551,7 +1551,7 @@ public class GameManager : MonoBehaviour
                             GameObject ProjectilePtr = null;
 
                             GameObject diceDuplicatePart = Resources.Load("Prefabs/Actions/dice_copy_cast") as GameObject;
-                            Instantiate(diceDuplicatePart, Player.AnimationPtr.MagePtr.transform, false);
+                            diceDuplicatePart = Instantiate(diceDuplicatePart, Player.AnimationPtr.MagePtr.transform, false);
                             var anim = diceDuplicatePart.GetComponent<Animator>();
                             if (anim)
                                 anim.Play("OpponentAnim");
