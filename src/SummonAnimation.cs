@@ -23,7 +23,7 @@ public class SummonAnimation : MonoBehaviour
             portraitRender.sprite = portrait;
         }
 
-        if (summonName != null)
+        if (!string.IsNullOrEmpty(summonName))
         {
             summonText.text = summonName;
         }
@@ -53,7 +53,7 @@ public class SummonAnimation : MonoBehaviour
             portraitRender.sprite = portrait;
         }
 
-        if (summonName != null)
+        if (!string.IsNullOrEmpty(summonName))
         {
             summonText.text = summonName;
         }
