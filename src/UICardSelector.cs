@@ -134,7 +134,12 @@ public class UICardSelector : MonoBehaviour
             UIManaBar.ins.gameObject.SetActive(true);
         });
 
-        selectedObjects.ForEach(o => Destroy(o.gameObject));
+        selectedObjects.ForEach(o => {
+            if (o != null)
+            {
+                Destroy(o.gameObject);
+            }
+        });
     }
 
     private void UpdateButton()
