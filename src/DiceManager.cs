@@ -71,14 +71,6 @@ public class DiceManager : MonoBehaviour {
             RefID = diceData.GetInt("refID") ?? 0
         };
 
-        // The roll is recorded on the game state before the duplicate check below, so a repeated
-        // RefID is still added to Rolls.
-        if (isPlayerDice) {
-            GameManager.ins.Player.Rolls.Add(dice);
-        } else {
-            GameManager.ins.Opponent.Rolls.Add(dice);
-        }
-
         List<DiceAnimation> tempDiceList = isPlayerDice ? rolledPlayerDice : rolledOpponentDice;
 
         DiceAnimation dicePrefab = null;
@@ -87,6 +79,12 @@ public class DiceManager : MonoBehaviour {
         if (dicePrefab != null) {
             Debug.LogWarning("We already have this dice");
             yield break;
+        }
+
+        if (isPlayerDice) {
+            GameManager.ins.Player.Rolls.Add(dice);
+        } else {
+            GameManager.ins.Opponent.Rolls.Add(dice);
         }
 
         // A destroyed slot is reused first; otherwise the die is appended at the end.
