@@ -38,6 +38,7 @@ public class DiceAnimation : MonoBehaviour
     /// </summary>
     public void RollDice(int value, Action<DiceAnimation> callback = null, bool playAnimation = true, bool isReroll = false)
     {
+        tempCallback = callback;
         NumberMesh.transform.localEulerAngles = RollRotations[value - 1];
         ShowNum.material.mainTexture = NumberTextures[value - 1];
 
