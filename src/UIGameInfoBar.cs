@@ -2,6 +2,8 @@ using UnityEngine;
 
 public class UIGameInfoBar : MonoBehaviour
 {
+    private bool movedDown;
+
     private void OnEnable()
     {
 
@@ -10,12 +12,13 @@ public class UIGameInfoBar : MonoBehaviour
         float aspectRatio = (float)Screen.width / (float)Screen.height;
 
         //Moves the information bar down on tall screens (iPhone X and similar devices) so that it stays inside the visible area.
-        if (aspectRatio < 0.49f)
+        if (aspectRatio < 0.49f && !movedDown)
         {
             RectTransform r = this.GetComponent<RectTransform>();
-            // Shifts by 20 units each time the bar is enabled, so re-enabling it moves the bar
-            // down again.
+            // Shifts by 20 units the first time the bar is enabled; re-enabling it leaves the bar
+            // where it is.
             r.localPosition -= new Vector3(0, 20f);
+            movedDown = true;
         }
     }
 }
