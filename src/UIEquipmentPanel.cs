@@ -221,7 +221,7 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 				var data = GameManager.ins.AllEquipment.Find(e => e.ID == item.id);
 
 				// A slot shows the new tag if any owned item of its type has never been seen.
-				if (data.Type != equipped.Data.Type) continue;
+				if (data == null || data.Type != equipped.Data.Type) continue;
 
 				if (PlayerPrefs.GetInt(Singleton<GameSparksManager>.Ins.PlayerID + "_itemSeen_" + item.refID, 0) == 0)
 				{
@@ -820,8 +820,8 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 		foreach (var item in availableItems)
 		{
 			// An item counts as unused when no slot tile on the table holds its refID, so the worn
-			// item is left out.
-			if (!equippedItems.Find(e => e.RefID == item.RefID))
+			// item is left out, and so are the unsellable ones.
+			if (!equippedItems.Find(e => e.RefID == item.RefID) && !unsellableItems.Contains(item.Data.ID))
 			{
 				//item is not equipped
 				itemList.Add(item.RefID);
@@ -1017,12 +1017,13 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 								, cost[i].GetInt("amount") is int amount ? -amount : 0);
 						  }
 
-						  // The level is raised on the inventory entry and on both tiles' data, so
-						  // the stat refresh after the animation shows the new level.
+						  // The level is raised on the inventory entry, the selected tile's data and,
+						  // when the upgraded item is the worn one, the slot tile's data, so the stat
+						  // refresh after the animation shows the new level.
 						  var inventoryEntry = GameManager.ins.Inventory.Equipment.Find(e => e.refID == newSelectedItem.RefID);
 						  inventoryEntry.level++;
 						  newSelectedItem.Data.Level++;
-						  tempSelectedItem.Data.Level++;
+						  if (tempSelectedItem.RefID == newSelectedItem.RefID) tempSelectedItem.Data.Level++;
 
 						  GameManager.ins.CheckQuests();
 					  }
