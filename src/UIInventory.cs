@@ -209,9 +209,9 @@ public class UIInventory : MonoBehaviour
                 x -= 6;
         }
 
-        // The division is integer before the cast; e.g. 13 cards gives 13/6 = 2, so pages 0..2 are
-        // reachable.
-        maxPages = Mathf.CeilToInt((float)(cardList.Count / (diff * 2)));
+        // The division is integer before the cast; e.g. 13 cards gives (13 - 1)/6 = 2, so pages
+        // 0..2 are reachable, and 12 cards give pages 0..1.
+        maxPages = Mathf.CeilToInt((float)((cardList.Count - 1) / (diff * 2)));
 
         // Clamps the page when filtering shrinks the list.
         if (pageIndex > maxPages)
@@ -273,8 +273,8 @@ public class UIInventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds one copy to the deck; it is refused when the card is not owned or the deck already
-    /// holds 30.
+    /// Adds one copy to the deck; it is refused when the card is not owned, the deck already holds
+    /// every owned copy, or the deck already holds 30.
     /// </summary>
     public void EquipCard(string cardID)
     {
@@ -289,6 +289,9 @@ public class UIInventory : MonoBehaviour
         //If this card doesn't exist, create a new card entry for them
         if (card != null)
         {
+            if (card.amount >= invCard.amount)
+                return;
+
             // Repeated equips raise the count of the existing entry instead of adding duplicate
             // entries.
             card.amount++;
@@ -334,15 +337,11 @@ public class UIInventory : MonoBehaviour
         if (card == null || card.amount <= 0)
             return;
 
+        // The entry is dropped from the deck once its count reaches zero.
         card.amount--;        
-
-        GameManager.ins.Inventory.CurrentDeck.Remove(card);
-
-        CardEntry invCard = GameManager.ins.Inventory.Cards.Find(c => c.cardID == card.cardID);
-
-        if(invCard != null)
+        if (card.amount <= 0)
         {
-            invCard.amount++;
+            GameManager.ins.Inventory.CurrentDeck.Remove(card);
         }
 
         RefreshInventory();
