@@ -99,9 +99,9 @@ public class UIShopItem : MonoBehaviour
 			// Chest purchase runs on the server; the local gem total is reduced only when no error
 			// comes back.
 			Singleton<GameSparksManager>.Ins.BuyItem(ItemType.ToString().ToLower(), id, 1, (response) => {
-					string err = response.ScriptData.GetString("error");
+					string err = response.ScriptData?.GetString("error");
 
-					if (!string.IsNullOrEmpty(err))
+					if (response.HasErrors || !string.IsNullOrEmpty(err))
 					{
 						if (err == "not_enough_gems")
 						{

@@ -11,6 +11,7 @@ public class UIShopModuleDaily : ShopModuleBase
 
 	public override void SetData(GSData data)
 	{
+		index = 0;
 		foreach (GSData o in data.GetGSDataList("entries"))
 		{
 			// Entries beyond the number of slots are skipped.
