@@ -457,10 +457,17 @@ public class UIItemGame : MonoBehaviour, IInputHandler
 
             GameSparksManager.Ins.SendLogEvent("ItemGameRoll", data, (response) => {
 
-                if(response.ScriptData.GetString("error") != null)
+                if(response.HasErrors || response.ScriptData.GetString("error") != null)
                 {
                     /* This implies that the item game failed to execute how it should have
                      * This really shouldn't happen (as I see it) */
+                    // The lockout is released and the roll and exit buttons come back, so the
+                    // player can roll again or leave.
+                    lockedOutForAnimation = false;
+                    ButtonShop.SetActive(true);
+                    rollButton.SetActive(true);
+                    ButtonExit.SetActive(true);
+                    canGoBack = true;
                     return;
                 }
                 int paidAmount = response.ScriptData.GetInt("paidAmount") ?? 0;
@@ -495,12 +502,15 @@ public class UIItemGame : MonoBehaviour, IInputHandler
                     EquipmentData server_e = GameManager.ins.AllEquipment.Find(e => e.ID == wonPrizeData.GetString("id"));
                     if(server_e == null)
                         Debug.Log("Couldn't find server equipment with id " + wonPrizeData.GetString("id"));
-                    // Tier and Level below are written to the copy returned by Helper.DeepCopy,
-                    // not to the AllEquipment entry itself.
-                    wonPrize = Helper.DeepCopy(server_e);
-                    wonPrize.Tier = (int)(wonPrizeData.GetInt("tier") ?? 0);
-                    wonPrize.Level = (int)(wonPrizeData.GetInt("level") ?? 1);
-                    wonPrize.SetID = server_e.SetID;
+                    else
+                    {
+                        // Tier and Level below are written to the copy returned by Helper.DeepCopy,
+                        // not to the AllEquipment entry itself.
+                        wonPrize = Helper.DeepCopy(server_e);
+                        wonPrize.Tier = (int)(wonPrizeData.GetInt("tier") ?? 0);
+                        wonPrize.Level = (int)(wonPrizeData.GetInt("level") ?? 1);
+                        wonPrize.SetID = server_e.SetID;
+                    }
                 }
 
                 rollAction();
@@ -707,7 +717,8 @@ public class UIItemGame : MonoBehaviour, IInputHandler
 
             StartCoroutine(FadeLight(0f));
 
-            ItemSprites[currentTier - 1].sprite = GameDB.ins.GetEquipmentIcon(wonPrize.Type, wonPrize.SetID);
+            if(wonPrize != null)
+                ItemSprites[currentTier - 1].sprite = GameDB.ins.GetEquipmentIcon(wonPrize.Type, wonPrize.SetID);
 
             if(currentTier == 1)
                 altarAnimator.Play("altar_chest1_open");
