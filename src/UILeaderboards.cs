@@ -67,7 +67,7 @@ public class UILeaderboards : MonoBehaviour, IInputHandler
 
     /// <summary>
     /// Responses arrive asynchronously, so a later request can overwrite plates filled by an
-    /// earlier one in either mode.
+    /// earlier one of the same mode; a response for the mode no longer shown is dropped.
     /// </summary>
     public void RequestUpdate()
     {
@@ -82,6 +82,9 @@ public class UILeaderboards : MonoBehaviour, IInputHandler
                 rest.SetOffset(offset);
                 rest.Send((response) =>
                 {
+                    if (type != LeaderboardTypes.TOP)
+                        return;
+
                     ButtonNext.gameObject.SetActive(true);
                     ButtonPrevious.gameObject.SetActive(true);
 
@@ -138,6 +141,9 @@ public class UILeaderboards : MonoBehaviour, IInputHandler
                 arest.SetEntryCount(entriesPerPage / 2);
                 arest.Send((response) =>
                 {
+                    if (type != LeaderboardTypes.AROUND_ME)
+                        return;
+
                     int index = 0;
                     foreach (var data in response.Data)
                     {
