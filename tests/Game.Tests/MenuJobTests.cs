@@ -72,6 +72,12 @@ public class MenuJobTests
         Assert.Contains("Dialog:  | Not enough gems!", screen);
         Assert.Contains("Counters: gems 110", screen);
         Assert.Equal(110, Stats.GetInt("currency1"));
+
+        // An answer with no script data (the session has ended) takes nothing and stays in the shop.
+        GS.Reset();
+        screen = Play.Run("tap DialogBox.Confirm", "tap ChestItem1.Activate 1", "wait 1", "screen");
+        Assert.Contains("[Panel] IAPShop (current)", screen);
+        Assert.Contains("Counters: gems 110", screen);
     }
 
     [Fact]
@@ -150,6 +156,18 @@ public class MenuJobTests
     }
 
     [Fact]
+    public void ScrappingTheUnusedCosmeticsKeepsTheUnsellableOneAndAnItemTheCatalogueLacksIsSkipped()
+    {
+        // The player wears the Cosmetic Set 1 scarf and keeps the unsellable one; hat 7 is gone from the catalogue.
+        ToMenu(s => { Set(Owned(5), "isEquipped", false); Set(Owned(11), "id", "cosmetic_set_1"); Set(Owned(11), "isEquipped", true); Set(Owned(7), "id", "hat_retired"); });
+
+        string screen = Play.Run("tap GameManager.OpenEquipmentScreen", "wait 1", "click EquipmentInfoSmall#6", "wait 1", "tap UIEquipmentPanel.SellUnused", "wait 1", "screen");
+        Assert.Contains("Dialog: Scrap <color=green>0</color> item for materials?", screen);
+        Play.Run("tap DialogBox.Confirm", "wait 1");
+        Assert.NotNull(Owned(5));
+    }
+
+    [Fact]
     public void UpgradingTheStaffShowsTheCostsAndRaisesItsLevel()
     {
         // The upgrade quest not started yet, so no quest reward takes over the screen.
@@ -167,6 +185,12 @@ public class MenuJobTests
         Assert.Equal(15, Stats.GetInt("craftingMat1"));
         Assert.Contains("EquipmentInfoSmall#1: TextTitle=Apprentice Staff | TextInfo=A stick, mostly. | TextStat=<sprite name=sword>+5 | TextLevel=Lvl 3",
             Play.Run("click TextTapToContinue", "wait 1", "screen"));
+
+        // Upgrading the unworn Frost Staff leaves the worn staff's slot at its own level.
+        Play.Run("click EquipmentInfoSmall#3", "wait 1", "tap UIEquipmentPanel.UpgradeItem", "wait 1", "tap UIUpgradePrompt.Upgrade", "wait 2",
+            "click TextTapToContinue", "wait 1");
+        Assert.Contains("EquipmentInfoSmall#3: TextTitle=Apprentice Staff | TextInfo=A stick, mostly. | TextStat=<sprite name=sword>+5 | TextLevel=Lvl 3",
+            Play.Run("tap UIEquipmentPanel.GoBack", "wait 1", "screen"));
     }
 
     [Fact]

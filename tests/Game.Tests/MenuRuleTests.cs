@@ -43,6 +43,17 @@ public class MenuRuleTests
         Assert.Contains(canSave ? "ButtonSave," : "ButtonSave (off)", screen);
     }
 
+    [Fact]
+    public void TheDeckHoldsNoMoreCopiesThanOwnedAndDropsThemOneAtATime()
+    {
+        ToMenu();
+        Play.Run("tap PanelManager.ShowPanel Inventory", "wait 1");
+
+        GameManager.ins.Inventory.Cards = new List<CardEntry> { new CardEntry { cardID = "spark", amount = 2, level = 1 } };
+        Assert.Contains("EquipOverlay#1: TextAmount=2/2", Play.Run("tap UIInventory.EquipCard spark", "tap UIInventory.EquipCard spark", "tap UIInventory.EquipCard spark", "screen"));
+        Assert.Contains("EquipOverlay#1: TextAmount=1/2", Play.Run("tap UIInventory.UnequipCard 0", "screen"));
+    }
+
     static void ItemGameThresholds(GSData account, int min, int max)
     {
         GSData tier1 = account.GetGSData("itemGame").GetGSDataList("tiers")[0];
@@ -82,6 +93,28 @@ public class MenuRuleTests
         Assert.Contains("rollButtonText: NEXT PRIZE", screen);
         Assert.Contains("Counters: gems 10", screen);
         Assert.DoesNotContain("[Panel] Loading", screen);
+    }
+
+    [Fact]
+    public void AFailedRollGivesTheRollAndExitButtonsBack()
+    {
+        ToMenu();
+        Play.Run("tap PanelManager.ShowPanel ItemGame", "wait 1");
+
+        // The session ends before the roll, so the server refuses it.
+        GS.Reset();
+        Assert.Contains("RollButton, ButtonExit", Play.Run("tap UIItemGame.rollPressed", "wait 4", "screen"));
+    }
+
+    [Fact]
+    public void AWonPrizeMissingFromTheLoadedCatalogueStillEndsTheRoll()
+    {
+        ToMenu(s => Set(s.GetGSData("itemGame"), "itemTypes", new List<object> { "hat" }), 3, 4);
+        // The server's hats are replaced after the client has loaded the catalogue.
+        GameServer.State.GetGSDataList("equipment").FindAll(e => e.GetString("type") == "hat").ForEach(e => Set(e, "id", e.GetString("id") + "_v2"));
+
+        string screen = Play.Run("tap PanelManager.ShowPanel ItemGame", "wait 1", "tap UIItemGame.rollPressed", "wait 4", "screen");
+        Assert.Contains("rollButtonText: NEXT PRIZE", screen);
     }
 
     /// <summary>The staff (tier 0, player level 3, max level 10, cost 5 craftingMat1).</summary>
