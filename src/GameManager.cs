@@ -781,7 +781,7 @@ public class GameManager : MonoBehaviour
             }
             TurnCallout.Play(nextPlayer == GameSparksManager.Ins.PlayerID ? "turn_player" : "turn_opponent");
         }
-        if (IsItMyTurn && Player.CanAct && data.ContainsKey("winner"))
+        if (nextPlayer == GameSparksManager.Ins.PlayerID && Player.CanAct && data.ContainsKey("winner"))
         {
             drawnInitialHand = false;
         }
@@ -2015,10 +2015,12 @@ public class GameManager : MonoBehaviour
                             var cardPlayed = tempData.GetGSData("cardPlayed");
                             // Hand and mana change only once the server answers with tempData, so
                             // a rejected play leaves the hand as it was. The lowered mana holds
-                            // until the next playerStats overwrites it.
-                            hand.Remove(hand.Find(c => c.RefID == cardPlayed.GetInt("refID").GetValueOrDefault(0)));
+                            // until the next playerStats overwrites it; a card that its PlayedCard
+                            // message already took out of the hand is not charged again.
+                            bool inHand = hand.Remove(hand.Find(c => c.RefID == cardPlayed.GetInt("refID").GetValueOrDefault(0)));
                             UpdateHand();
-                            Player.CurMana -= card.Mana;
+                            if (inHand)
+                                Player.CurMana -= card.Mana;
 
                             if (OnPlayerStatsUpdated != null)
                             {
@@ -2054,9 +2056,10 @@ public class GameManager : MonoBehaviour
                     if (tempData != null)
                     {
                         var cardPlayed = tempData.GetGSData("cardPlayed");
-                        hand.Remove(hand.Find(c => c.RefID == cardPlayed.GetInt("refID").GetValueOrDefault(0)));
+                        bool inHand = hand.Remove(hand.Find(c => c.RefID == cardPlayed.GetInt("refID").GetValueOrDefault(0)));
                         UpdateHand();
-                        Player.CurMana -= card.Mana;
+                        if (inHand)
+                            Player.CurMana -= card.Mana;
 
                         if (OnPlayerStatsUpdated != null)
                         {
