@@ -121,14 +121,14 @@ public class DialogBox : MonoBehaviour
     /// </summary>
     public void Confirm()
     {
-        if (confirmDelegate != null)
-        {
-            // The callback runs before Close, so a callback that opens a new dialog has its
-            // delegates cleared and its back handler removed right after.
-            confirmDelegate();
-        }
-
+        // Close runs before the callback, so a callback that opens a new dialog keeps it.
+        Action callback = confirmDelegate;
         Close();
+
+        if (callback != null)
+        {
+            callback();
+        }
     }
 
     /// <summary>
@@ -136,12 +136,13 @@ public class DialogBox : MonoBehaviour
     /// </summary>
     public void Cancel()
     {
-        if (cancelDelegate != null)
-        {
-            // Same order as Confirm: the callback runs first, then Close resets the state.
-            cancelDelegate();
-        }
-
+        // Same order as Confirm: Close resets the state, then the callback runs.
+        Action callback = cancelDelegate;
         Close();
+
+        if (callback != null)
+        {
+            callback();
+        }
     }
 }

@@ -100,6 +100,20 @@ public class MenuTests
         Assert.True(Player.QuitRequested);
     }
 
+    /// <summary>A dialog that a button's callback opens stays up.</summary>
+    [Fact]
+    public void ADialogOpenedFromConfirmOrCancelStaysUp()
+    {
+        Play.ToMenu();
+        System.Action next = () => DialogBox.ins.ShowDialog("Next", "Opened by the callback", true, false);
+
+        DialogBox.ins.ShowDialog("First", "Go on?", true, true, "Okay", "Cancel", next);
+        Assert.Contains("Dialog: Next | Opened by the callback [Okay]", Play.Run("tap DialogBox.Confirm", "screen"));
+        Play.Run("tap DialogBox.Confirm");
+        DialogBox.ins.ShowDialog("First", "Go on?", true, true, "Okay", "Cancel", null, next);
+        Assert.Contains("Dialog: Next | Opened by the callback [Okay]", Play.Run("tap DialogBox.Cancel", "screen"));
+    }
+
     [Theory]
     [InlineData(3, 1, true)]
     [InlineData(3, 0, false)]
