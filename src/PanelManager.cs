@@ -212,8 +212,7 @@ public class PanelManager : MonoBehaviour
         // if we animated the panel, we need to use the fade animation to show
         if (animate)
         {
-            // On the animated path OpenPanel is not called, so OnOpen does not fire and the
-            // CanvasGroup is left as it was.
+            panel.OpenPanel();
             StartCoroutine(FadeInPanel(panel.GetComponent<RectTransform>(), direction));
         }
         else
@@ -228,7 +227,8 @@ public class PanelManager : MonoBehaviour
     public void ShowLastPanel(bool animate = false)
     {
         // lastPanel is null until a closable panel has been shown over another one.
-        ShowPanel(lastPanel, true, animate, -1);
+        if (lastPanel != null)
+            ShowPanel(lastPanel, true, animate, -1);
     }
 
     /// <summary>

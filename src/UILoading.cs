@@ -34,6 +34,8 @@ public class UILoading : MonoBehaviour
 
 	public void Hide()
 	{
+		// A show still waiting on its delay is dropped.
+		CancelInvoke();
 		PanelManager.ins.HidePanel(GetComponent<Panel>());
 		TextObject.gameObject.SetActive(false);
 	}

@@ -114,6 +114,18 @@ public class MenuTests
         Assert.Contains("Dialog: Next | Opened by the callback [Okay]", Play.Run("tap DialogBox.Cancel", "screen"));
     }
 
+    /// <summary>Back to the last panel (none yet, then the menu with a slide), and a loading screen
+    /// hidden before its delay is up.</summary>
+    [Fact]
+    public void TheLastPanelSlidesBackAndAHiddenLoadingScreenStaysHidden()
+    {
+        Play.ToMenu();
+
+        Assert.Contains("Panels: [Panel] Main (current)", Play.Run("tap PanelManager.ShowLastPanel", "screen"));
+        Assert.Contains("Panels: [Panel] Main (current)", Play.Run("tap Canvas.ShowPanel IAPShop", "wait 1", "tap PanelManager.ShowLastPanel true", "wait 1", "screen"));
+        Assert.DoesNotContain("[Panel] Loading", Play.Run("tap UILoading.Show 1", "tap UILoading.Hide", "wait 2", "screen"));
+    }
+
     [Theory]
     [InlineData(3, 1, true)]
     [InlineData(3, 0, false)]
