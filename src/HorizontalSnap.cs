@@ -165,8 +165,10 @@ public class HorizontalSnap : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 
         // Next is shown only while more than a page is still ahead; for example 5 items and 3 per
         // page allows index 0 to 1.
-        ButtonNext.gameObject.SetActive(index < Container.childCount - ItemsPerPage);
-        ButtonBack.gameObject.SetActive(index > 0);
+        if (ButtonNext != null)
+            ButtonNext.gameObject.SetActive(index < Container.childCount - ItemsPerPage);
+        if (ButtonBack != null)
+            ButtonBack.gameObject.SetActive(index > 0);
         SwipeText.SetActive(Container.childCount >= ItemsPerPage);
     }
 
@@ -227,8 +229,8 @@ public class HorizontalSnap : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
     /// <param name="index">Index.</param>
     public void GoToIndex(int index)
     {
-        // clamp the index to the child count
-        this.index = Mathf.Clamp(index, 0, Container.childCount);
+        // clamp the index to the last full page
+        this.index = Mathf.Clamp(index, 0, Mathf.Max(0, Container.childCount - ItemsPerPage));
         StopAllCoroutines();
 
         // StartCoroutine fails on an inactive object, so the index is stored and no animation

@@ -127,6 +127,18 @@ public class MenuJobTests
         Assert.False(Owned(3).GetBoolean("isEquipped"));
     }
 
+    /// <summary>The item list scrolls no further than its last full page, also without arrow buttons.</summary>
+    [Fact]
+    public void TheItemListStopsAtItsLastFullPageWithoutArrowButtons()
+    {
+        ToMenu();
+        var snap = UnityEngine.Object.FindObjectOfType<HorizontalSnap>();
+        snap.ButtonNext = snap.ButtonBack = null;
+
+        Play.Run("tap GameManager.OpenEquipmentScreen", "wait 1", "click EquipmentInfoSmall#3", "wait 1", "tap HorizontalSnap.GoToIndex 9", "wait 2");
+        Assert.Equal(0f, snap.Container.localPosition.x);
+    }
+
     [Fact]
     public void ScrappingOneItemAndTheUnusedRestAddsMaterials()
     {
