@@ -95,11 +95,11 @@ public class AdmobManager : Singleton<AdmobManager>
     }
 
     /// <summary>
-    /// Returns false without showing anything when no ad is loaded.
+    /// Returns false without showing anything when no ad is loaded, also before Initialize.
     /// </summary>
     public bool DisplayAd()
     {
-        if (rewardBasedVideo.IsLoaded())
+        if (IsAdAvailable)
         {
             rewardBasedVideo.Show();
             return true;

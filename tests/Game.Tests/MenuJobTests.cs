@@ -77,7 +77,10 @@ public class MenuJobTests
     [Fact]
     public void WatchingTheRewardedVideoAddsGems()
     {
-        ToMenu();
+        Play.Boot();
+        // Before login no ad is set up: there is none to show.
+        Assert.False(AdmobManager.Ins.DisplayAd());
+        Play.Run("wait 1", "click TapToContinue", "wait 3");
 
         string screen = Play.Run("tap PanelManager.ShowPanel IAPShop", "wait 1", "tap GemItem0.Activate 0", "wait 2", "screen");
         Assert.Contains("Counters: gems 160", screen);
