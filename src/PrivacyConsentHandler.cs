@@ -219,12 +219,12 @@ public class PrivacyConsentHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Null data saves UnknownCountry and reports consent as true. That state is looked up again on
-    /// the next launch.
+    /// Null data, or an answer without a country (an error object), saves UnknownCountry and
+    /// reports consent as true. That state is looked up again on the next launch.
     /// </summary>
     void RequestFinished(LocationData locationData)
     {
-        if (locationData == null)
+        if (locationData == null || string.IsNullOrEmpty(locationData.country_code))
         {
             SaveUserConsentState(UserConsentStates.UnknownCountry);
             ConsentReceived();

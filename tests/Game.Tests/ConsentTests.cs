@@ -18,6 +18,7 @@ public static class LocationService
 {
     public const string NotInEU = "{\"ip\":\"192.0.2.1\",\"country_code\":\"US\",\"location\":{\"is_eu\":false}}";
     public const string InEU = "{\"ip\":\"192.0.2.2\",\"country_code\":\"DE\",\"location\":{\"is_eu\":true}}";
+    public const string Refused = "{\"success\":false,\"error\":{\"code\":101,\"type\":\"invalid_access_key\"}}";
 
     /// <summary>The JSON answered; null answers a server error.</summary>
     public static string Answer = NotInEU;
@@ -89,6 +90,7 @@ public class ConsentTests : IDisposable
     [Theory]
     [InlineData(null, LocationService.NotInEU, "", "NotNeeded", "continue")]
     [InlineData(null, null, "", "UnknownCountry", "continue")]
+    [InlineData(null, LocationService.Refused, "", "UnknownCountry", "continue")]
     [InlineData(null, LocationService.InEU, "", "NotAsked", "TextQuestion")]
     [InlineData(null, LocationService.InEU, "YesButtonPressed", "ConsentGivenYes", "continue")]
     [InlineData(null, LocationService.InEU, "NoButtonPressed AgreeButtonPressed", "ConsentGivenNo", "")]
