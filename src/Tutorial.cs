@@ -186,9 +186,7 @@ public class Tutorial : MonoBehaviour
 
 			if (!string.IsNullOrEmpty(currentStep.TargetPanel))
 			{
-				// The flag and the call look swapped: KeepOtherPanels true calls ShowPanel, false
-				// calls ShowPanelKeepOthers.
-				if (currentStep.KeepOtherPanels)
+				if (!currentStep.KeepOtherPanels)
 					PanelManager.ins.ShowPanel(currentStep.TargetPanel);
 				else
 					PanelManager.ins.ShowPanelKeepOthers(currentStep.TargetPanel);

@@ -235,7 +235,10 @@ public class BattleTests
         Assert.Contains("TutorialText: Good luck!", Play.Run("screen"));
 
         Play.Run("tap Tutorial.TapToContinue", "wait 1", "tap UIItemGame.rollPressed", "wait 6", "tap UIItemGame.ExitAndAccept", "wait 6");
-        Assert.Contains("TutorialText: Tap the slot of your new item.", Play.Run("screen"));
+        // The step's entry does not keep the other panels: the equipment screen opens alone.
+        string slot = Play.Run("screen");
+        Assert.Contains("TutorialText: Tap the slot of your new item.", slot);
+        Assert.Contains("Panels: [Panel] Equipment (current), [Panel] Tutorial", slot);
         Play.Run("click " + Commands.Label(Tutorial.ins.categoryButton), "wait 2", "click EquipmentInfoSmall#2", "wait 2",
             "tap UIEquipmentPanel.CompareItems", "wait 2", "tap UIEquipmentPanel.EquipCard", "wait 2");
         Assert.Contains("TutorialText: Sign up to keep your progress.", Play.Run("screen"));
