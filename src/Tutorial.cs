@@ -80,7 +80,7 @@ public class Tutorial : MonoBehaviour
 				index = 29;
 			}
 
-			if (index == 0)
+			if (index == 0 && PlayerPrefs.GetInt("sentTutorialStarted", 0) == 0)
 			{
 				AdjustManager.SendEvent("3dccgv", "Tutorial Started");
 			}
