@@ -80,7 +80,7 @@ public class Tutorial : MonoBehaviour
 				index = 29;
 			}
 
-			if (index == 0)
+			if (index == 0 && PlayerPrefs.GetInt("sentTutorialStarted", 0) == 0)
 			{
 				AdjustManager.SendEvent("3dccgv", "Tutorial Started");
 			}
@@ -186,9 +186,7 @@ public class Tutorial : MonoBehaviour
 
 			if (!string.IsNullOrEmpty(currentStep.TargetPanel))
 			{
-				// The flag and the call look swapped: KeepOtherPanels true calls ShowPanel, false
-				// calls ShowPanelKeepOthers.
-				if (currentStep.KeepOtherPanels)
+				if (!currentStep.KeepOtherPanels)
 					PanelManager.ins.ShowPanel(currentStep.TargetPanel);
 				else
 					PanelManager.ins.ShowPanelKeepOthers(currentStep.TargetPanel);

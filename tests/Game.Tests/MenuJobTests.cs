@@ -83,7 +83,10 @@ public class MenuJobTests
     [Fact]
     public void WatchingTheRewardedVideoAddsGems()
     {
-        ToMenu();
+        Play.Boot();
+        // Before login no ad is set up: there is none to show.
+        Assert.False(AdmobManager.Ins.DisplayAd());
+        Play.Run("wait 1", "click TapToContinue", "wait 3");
 
         string screen = Play.Run("tap PanelManager.ShowPanel IAPShop", "wait 1", "tap GemItem0.Activate 0", "wait 2", "screen");
         Assert.Contains("Counters: gems 160", screen);
@@ -131,6 +134,18 @@ public class MenuJobTests
         Assert.Contains("Staff=set_1 Staff", screen);
         Assert.True(Owned(10).GetBoolean("isEquipped"));
         Assert.False(Owned(3).GetBoolean("isEquipped"));
+    }
+
+    /// <summary>The item list scrolls no further than its last full page, also without arrow buttons.</summary>
+    [Fact]
+    public void TheItemListStopsAtItsLastFullPageWithoutArrowButtons()
+    {
+        ToMenu();
+        var snap = UnityEngine.Object.FindObjectOfType<HorizontalSnap>();
+        snap.ButtonNext = snap.ButtonBack = null;
+
+        Play.Run("tap GameManager.OpenEquipmentScreen", "wait 1", "click EquipmentInfoSmall#3", "wait 1", "tap HorizontalSnap.GoToIndex 9", "wait 2");
+        Assert.Equal(0f, snap.Container.localPosition.x);
     }
 
     [Fact]
