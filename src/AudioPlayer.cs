@@ -14,6 +14,7 @@ public class AudioPlayer : MonoBehaviour {
     float defaultSFXVolume = 1;
 
     AudioGroup tempGroup = new AudioGroup();
+    Coroutine nextSong;
 
     /// <summary>
     /// The last object to be enabled becomes the shared instance; the Inspector volumes are kept as
@@ -61,15 +62,17 @@ public class AudioPlayer : MonoBehaviour {
 
         MusicSource.Play();
 
+        // Stops any pending switch to the loop from an earlier track.
+        if (nextSong != null)
+            StopCoroutine(nextSong);
+
         if (tempGroup.IntroClip != null)
         {
-            // Stops any pending switch to the loop from an earlier track.
-            StopAllCoroutines();
             float timer = (MusicSource.clip.samples - MusicSource.timeSamples) * (1.0f / MusicSource.clip.frequency);
             // The intro length takes the place of the remaining-samples value worked out just
             // above.
             timer = introClip.length;
-            StartCoroutine(WaitForNextSong(timer));
+            nextSong = StartCoroutine(WaitForNextSong(timer));
         }
     }
 

@@ -145,6 +145,8 @@ namespace UnityEngine
             foreach (var c in routines.ToArray()) if (c.methodName == methodName) Engine.StopRoutine(c);
         }
 
+        public void StopCoroutine(Coroutine routine) => Engine.StopRoutine(routine);
+
         public void StopAllCoroutines() { foreach (var c in routines.ToArray()) Engine.StopRoutine(c); }
 
         public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.InvokeCall { target = this, method = methodName, due = Engine.time + time });
