@@ -27,7 +27,7 @@ public class UICalloutManager : MonoBehaviour
     /// </summary>
     public void DisplayCallout(string title, string subtitle, bool isPlayer)
     {
-        UICalloutInfo info = (UICalloutInfo)Instantiate(InfoPrefab, transform, false);
+        UICalloutInfo info = Instantiate(InfoPrefab, transform, false);
         if (isPlayer)
         {
             info.transform.localPosition = new Vector3(-90 + (playerCallouts.Count * 10), 180 - 20 * playerCallouts.Count);

@@ -173,11 +173,11 @@ public class UIItemGame : MonoBehaviour, IInputHandler
             GameSparksManager.Ins.SendLogEvent("ItemGameInit", null, (response) => {
                 if(!response.HasErrors && response.ScriptData.GetString("error") == null)
                 {
-                    this.minThreshold = (int)(response.ScriptData.GetInt("currentThresholdMin") ?? 0);
-                    this.maxThreshold = (int)(response.ScriptData.GetInt("currentThresholdMax") ?? 0);
-                    this.currentTier = (int)(response.ScriptData.GetInt("currentTier") ?? 0);
+                    this.minThreshold = response.ScriptData.GetInt("currentThresholdMin") ?? 0;
+                    this.maxThreshold = response.ScriptData.GetInt("currentThresholdMax") ?? 0;
+                    this.currentTier = response.ScriptData.GetInt("currentTier") ?? 0;
                     var itemTypes = response.ScriptData.GetStringList("rolledItemTypes");
-                    this.gemCost = (int)(response.ScriptData.GetInt("costPerGame") ?? 0);
+                    this.gemCost = response.ScriptData.GetInt("costPerGame") ?? 0;
                     // ItemSprites must hold at least as many entries as the server returns item
                     // types.
                     for(int i = 0; i < itemTypes.Count; i++)
@@ -474,15 +474,15 @@ public class UIItemGame : MonoBehaviour, IInputHandler
                 // The local balance is reduced by what the server reports it charged, not by
                 // gemCost.
                 GameDB.ins.Currency1 -= paidAmount;
-                die1Roll = (int)(response.ScriptData.GetInt("roll1") ?? 0);
-                die2Roll = (int)(response.ScriptData.GetInt("roll2") ?? 0);
-                this.minThreshold = (int)(response.ScriptData.GetInt("currentThresholdMin") ?? 0);
-                this.maxThreshold = (int)(response.ScriptData.GetInt("currentThresholdMax") ?? 0);
+                die1Roll = response.ScriptData.GetInt("roll1") ?? 0;
+                die2Roll = response.ScriptData.GetInt("roll2") ?? 0;
+                this.minThreshold = response.ScriptData.GetInt("currentThresholdMin") ?? 0;
+                this.maxThreshold = response.ScriptData.GetInt("currentThresholdMax") ?? 0;
                 var wonPrizeData = response.ScriptData.GetGSData("wonPrize"); // Null if the roll fails
                 // Tier before this roll. Thresholds and the altar are only rebuilt when the server
                 // moves to a different tier.
                 int tempInt = this.currentTier;
-                this.currentTier = (int)(response.ScriptData.GetInt("currentTier") ?? 0);
+                this.currentTier = response.ScriptData.GetInt("currentTier") ?? 0;
                 // Both key arrays have six entries, so the server's currentTier must be 1 to 6
                 // here.
                 if(freeRoll)
@@ -507,8 +507,8 @@ public class UIItemGame : MonoBehaviour, IInputHandler
                         // Tier and Level below are written to the copy returned by Helper.DeepCopy,
                         // not to the AllEquipment entry itself.
                         wonPrize = Helper.DeepCopy(server_e);
-                        wonPrize.Tier = (int)(wonPrizeData.GetInt("tier") ?? 0);
-                        wonPrize.Level = (int)(wonPrizeData.GetInt("level") ?? 1);
+                        wonPrize.Tier = wonPrizeData.GetInt("tier") ?? 0;
+                        wonPrize.Level = wonPrizeData.GetInt("level") ?? 1;
                         wonPrize.SetID = server_e.SetID;
                     }
                 }
