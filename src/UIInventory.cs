@@ -125,8 +125,6 @@ public class UIInventory : MonoBehaviour
     void ScanForCards()
     {
         // Clicks are tested with a 2D raycast at the cursor's world position.
-        Vector3 mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-
         if (Input.GetMouseButtonDown(0))
         {
             RaycastHit2D hit = Physics2D.Raycast((Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition), Vector3.forward);

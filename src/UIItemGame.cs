@@ -906,7 +906,6 @@ public class UIItemGame : MonoBehaviour, IInputHandler
         {
             if(Input.GetMouseButtonDown(0))
             {
-                var pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
                 var hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(Input.mousePosition), Vector3.forward);
                 if(hit.collider != null)
                 {

@@ -79,8 +79,6 @@ public class UITimer : MonoBehaviour
             // Sparks turn with the remaining fraction, e.g. half the time left gives 180 degrees.
             SparksHolder.transform.Rotate(0, 0, 360 * TimerInnerRing.fillAmount);
 
-            DateTime now = DateTime.UtcNow;
-
             yield return null;
         }
 
