@@ -864,7 +864,7 @@ public class GameManager : MonoBehaviour
             var dice = target.GetGSDataList("diceData");
             int amount = target.GetInt("amount").GetValueOrDefault(0);
 
-            int tempNum = 0;
+            int pausedOrbIndex = 0;
             switch (target.GetString("targetMethod"))
             {
                 case "attackPlayer":
@@ -950,10 +950,10 @@ public class GameManager : MonoBehaviour
                         if (target.GetString("targetID") == GameSparksManager.Ins.PlayerID)
                         {
                             yield return new WaitForSeconds(0.35f);
-                            var serverCardPlayed = cardPlayed.GetInt("refID");
+                            var playedRefID = cardPlayed.GetInt("refID");
                             // A PlayCard answer (this card's or a later card's tempHand) may have
                             // taken the card out of the hand already; then it is not charged again.
-                            var tempCard = hand.Find(c => c.RefID == serverCardPlayed);
+                            var tempCard = hand.Find(c => c.RefID == playedRefID);
                             if (tempCard != null)
                             {
                                 // The position is read before UpdateHand rebuilds the hand, so the
@@ -1025,9 +1025,9 @@ public class GameManager : MonoBehaviour
                                     impactEffect.transform.localPosition = ProjectilePtrA.transform.localPosition;
                                 }
 
-                                // tempNum is 0 here, so only the first orb gets the extra pause:
+                                // pausedOrbIndex is 0 here, so only the first orb gets the extra pause:
                                 // six orbs take 0.85 + 5 × 0.10 = 1.35 seconds.
-                                if (tempNum == j)
+                                if (pausedOrbIndex == j)
                                 {
                                     yield return new WaitForSeconds(0.75f);
                                 }
@@ -1137,12 +1137,12 @@ public class GameManager : MonoBehaviour
                         }
                         else if (tempAction == "removeDice-arcane")
                         {
-                            string removeDiceSoundPath008 = GameDB.ins.SFX_removeDiceEffect;
-                            string removeDiceParticlePath008 = GameDB.ins.PFX_removeDiceArcaneTrail;
-                            AudioPlayer.ins.PlaySFX(removeDiceSoundPath008, 0.3f);
+                            string removeDiceSoundPathArcane = GameDB.ins.SFX_removeDiceEffect;
+                            string removeDiceParticlePathArcane = GameDB.ins.PFX_removeDiceArcaneTrail;
+                            AudioPlayer.ins.PlaySFX(removeDiceSoundPathArcane, 0.3f);
 
-                            GameObject removeDiceFreeze = Resources.Load(removeDiceParticlePath008) as GameObject;
-                            ImpactEffect removeDiceImpactFreeze = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceArcaneImpact"); // impact particle
+                            GameObject removeDiceArcane = Resources.Load(removeDiceParticlePathArcane) as GameObject;
+                            ImpactEffect removeDiceImpactArcane = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceArcaneImpact"); // impact particle
 
                             if (isPlayer)
                             {
@@ -1153,9 +1153,9 @@ public class GameManager : MonoBehaviour
 
                                 yield return new WaitForSeconds(0.55f);
 
-                                if (removeDiceFreeze != null)
+                                if (removeDiceArcane != null)
                                 {
-                                    ProjectilePtrD = Instantiate(removeDiceFreeze, transform, false);
+                                    ProjectilePtrD = Instantiate(removeDiceArcane, transform, false);
                                     ProjectilePtrD.transform.localPosition = new Vector3(0.0f, -160.0f, 0);
 
                                     var anim2 = ProjectilePtrD.GetComponent<Animator>();
@@ -1164,7 +1164,7 @@ public class GameManager : MonoBehaviour
 
                                     yield return new WaitForSeconds(0.50f);
 
-                                    ImpactEffect impactEffect = Instantiate(removeDiceImpactFreeze, ProjectilePtrD.transform.parent.transform);
+                                    ImpactEffect impactEffect = Instantiate(removeDiceImpactArcane, ProjectilePtrD.transform.parent.transform);
                                     impactEffect.TargetPtr = ProjectilePtrD.transform;
                                     impactEffect.transform.localPosition = ProjectilePtrD.transform.localPosition;
                                 }
@@ -1181,9 +1181,9 @@ public class GameManager : MonoBehaviour
 
                                 yield return new WaitForSeconds(0.55f);
 
-                                if (removeDiceFreeze != null)
+                                if (removeDiceArcane != null)
                                 {
-                                    ProjectilePtrD = Instantiate(removeDiceFreeze, transform, false);
+                                    ProjectilePtrD = Instantiate(removeDiceArcane, transform, false);
                                     ProjectilePtrD.transform.localPosition = new Vector3(0.0f, -160.0f, 0);
                                     var anim2 = ProjectilePtrD.GetComponent<Animator>();
                                     if (anim2)
@@ -1191,7 +1191,7 @@ public class GameManager : MonoBehaviour
 
                                     yield return new WaitForSeconds(0.50f);
 
-                                    ImpactEffect impactEffect = Instantiate(removeDiceImpactFreeze, ProjectilePtrD.transform.parent.transform);
+                                    ImpactEffect impactEffect = Instantiate(removeDiceImpactArcane, ProjectilePtrD.transform.parent.transform);
                                     impactEffect.TargetPtr = ProjectilePtrD.transform;
                                     impactEffect.transform.localPosition = ProjectilePtrD.transform.localPosition;
                                 }
@@ -1203,8 +1203,8 @@ public class GameManager : MonoBehaviour
                             string sporeShroudEffectParticlePath012 = GameDB.ins.PFX_removeDiceArcaneTrail;
                             AudioPlayer.ins.PlaySFX(sporeShroudEffectSoundPath012, 0.3f);
 
-                            GameObject removeDiceFreeze = Resources.Load(sporeShroudEffectParticlePath012) as GameObject;
-                            ImpactEffect removeDiceImpactFreeze = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceArcaneImpact"); // impact particle
+                            GameObject sporeShroudEffectTrail = Resources.Load(sporeShroudEffectParticlePath012) as GameObject;
+                            ImpactEffect sporeShroudEffectImpact = Resources.Load<ImpactEffect>("Prefabs/Actions/RemoveDiceArcaneImpact"); // impact particle
 
                             if (isPlayer)
                             {
@@ -1215,9 +1215,9 @@ public class GameManager : MonoBehaviour
 
                                 yield return new WaitForSeconds(0.55f);
 
-                                if (removeDiceFreeze != null)
+                                if (sporeShroudEffectTrail != null)
                                 {
-                                    ProjectilePtrD = Instantiate(removeDiceFreeze, transform, false);
+                                    ProjectilePtrD = Instantiate(sporeShroudEffectTrail, transform, false);
                                     // The player's projectile starts at x 275 and the opponent's
                                     // below at x -275, mirroring each other.
                                     ProjectilePtrD.transform.localPosition = new Vector3(275.0f, -15.0f, -40.0f);
@@ -1228,7 +1228,7 @@ public class GameManager : MonoBehaviour
 
                                     yield return new WaitForSeconds(0.50f);
 
-                                    ImpactEffect impactEffect = Instantiate(removeDiceImpactFreeze, ProjectilePtrD.transform.parent.transform);
+                                    ImpactEffect impactEffect = Instantiate(sporeShroudEffectImpact, ProjectilePtrD.transform.parent.transform);
                                     impactEffect.TargetPtr = ProjectilePtrD.transform;
                                     impactEffect.transform.localPosition = ProjectilePtrD.transform.localPosition;
                                 }
@@ -1245,9 +1245,9 @@ public class GameManager : MonoBehaviour
 
                                 yield return new WaitForSeconds(0.55f);
 
-                                if (removeDiceFreeze != null)
+                                if (sporeShroudEffectTrail != null)
                                 {
-                                    ProjectilePtrD = Instantiate(removeDiceFreeze, transform, false);
+                                    ProjectilePtrD = Instantiate(sporeShroudEffectTrail, transform, false);
                                     ProjectilePtrD.transform.localPosition = new Vector3(-275.0f, -15.0f, -40.0f);
                                     var anim2 = ProjectilePtrD.GetComponent<Animator>();
                                     if (anim2)
@@ -1255,7 +1255,7 @@ public class GameManager : MonoBehaviour
 
                                     yield return new WaitForSeconds(0.50f);
 
-                                    ImpactEffect impactEffect = Instantiate(removeDiceImpactFreeze, ProjectilePtrD.transform.parent.transform);
+                                    ImpactEffect impactEffect = Instantiate(sporeShroudEffectImpact, ProjectilePtrD.transform.parent.transform);
                                     impactEffect.TargetPtr = ProjectilePtrD.transform;
                                     impactEffect.transform.localPosition = ProjectilePtrD.transform.localPosition;
                                 }
@@ -1476,19 +1476,19 @@ public class GameManager : MonoBehaviour
 
                             if (fallBackToWeaponPart != null)
                             {
-                                string weaponnamehopethisworks = "WepRoot_R";
+                                string weaponBoneName = "WepRoot_R";
                                 // The right weapon bone is used unless the local ID matches
                                 // Opponent.ID, in which case the left one is used.
                                 if (Opponent != null && GameSparksManager.Ins.PlayerID == Opponent.ID)
-                                    weaponnamehopethisworks = "WepRoot_L";
+                                    weaponBoneName = "WepRoot_L";
 
-                                var gameobjectpath = player.AnimationPtr.AnimatorPtr.transform.Find("ManCross_Old/Armature/Root/CharacterBone/WeaponBone/" + weaponnamehopethisworks);
-                                if (gameobjectpath != null)
+                                var weaponBone = player.AnimationPtr.AnimatorPtr.transform.Find("ManCross_Old/Armature/Root/CharacterBone/WeaponBone/" + weaponBoneName);
+                                if (weaponBone != null)
                                 {
                                     //We don't want a big particle explosion when the weapon is spawning in "on top" of the worn weapon on the back, instead a more "subtle" explosion.
                                     if (player.AnimationPtr.AnimatorPtr.GetComponent<MageSetup>().defaultWeapon.name != player.AnimationPtr.AnimatorPtr.GetComponent<MageSetup>().GetWeapon().name)
                                     {
-                                        Instantiate(fallBackToWeaponPart, gameobjectpath, false);
+                                        Instantiate(fallBackToWeaponPart, weaponBone, false);
                                     }
                                 }
                             }
@@ -1657,29 +1657,29 @@ public class GameManager : MonoBehaviour
 
                         // Forge effect
                         string forgeParticlePath = GameDB.ins.PFX_cardForge;
-                        string forgeParticlePath1 = GameDB.ins.PFX_cardForge_BaseRoot;
+                        string forgeBaseRootParticlePath = GameDB.ins.PFX_cardForge_BaseRoot;
 
-                        if (forgeParticlePath != "" || forgeParticlePath1 != "")
+                        if (forgeParticlePath != "" || forgeBaseRootParticlePath != "")
                         {
                             GameObject forgeEffect = null;
-                            GameObject forgeEffect1 = null;
+                            GameObject forgeBaseRootEffect = null;
 
-                            if (Resources.Load(forgeParticlePath) != null || Resources.Load(forgeParticlePath1) != null)
+                            if (Resources.Load(forgeParticlePath) != null || Resources.Load(forgeBaseRootParticlePath) != null)
                             {
                                 GameObject prefabObject = Resources.Load(forgeParticlePath) as GameObject;
-                                GameObject prefabObject1 = Resources.Load(forgeParticlePath1) as GameObject;
+                                GameObject forgeBaseRootPrefab = Resources.Load(forgeBaseRootParticlePath) as GameObject;
 
                                 // Forge effects spawn only when both prefabs load. Like the heal
                                 // effect, each is destroyed after 4 seconds.
-                                if (prefabObject != null && prefabObject1 != null)
+                                if (prefabObject != null && forgeBaseRootPrefab != null)
                                 {
                                     forgeEffect = Instantiate(prefabObject, playerHit ? Player.AnimationPtr.AnimatorPtr.transform : Opponent.AnimationPtr.AnimatorPtr.transform);
-                                    forgeEffect1 = Instantiate(prefabObject1, playerHit ? Player.AnimationPtr.AnimatorPtr.transform : Opponent.AnimationPtr.AnimatorPtr.transform);
+                                    forgeBaseRootEffect = Instantiate(forgeBaseRootPrefab, playerHit ? Player.AnimationPtr.AnimatorPtr.transform : Opponent.AnimationPtr.AnimatorPtr.transform);
 
-                                    if (forgeEffect != null && forgeEffect1 != null)
+                                    if (forgeEffect != null && forgeBaseRootEffect != null)
                                     {
                                         Destroy(forgeEffect, 4f);
-                                        Destroy(forgeEffect1, 4f);
+                                        Destroy(forgeBaseRootEffect, 4f);
                                     }
                                 }
                             }
@@ -2545,12 +2545,12 @@ public class GameManager : MonoBehaviour
         {
             isAIGame = true;
         }
-        var list = new JSONObject();
-        list.Add(GameSparksManager.Ins.AddRequestData("matchShortCode", "matchRanked"));
-        list.Add(GameSparksManager.Ins.AddRequestData("isAIGame", isAIGame));
+        var data = new JSONObject();
+        data.Add(GameSparksManager.Ins.AddRequestData("matchShortCode", "matchRanked"));
+        data.Add(GameSparksManager.Ins.AddRequestData("isAIGame", isAIGame));
 
         UILoading.ins.Show(0f, UILoading.LoadingScreenTypes.LOOKING_FOR_MATCH);
-        GameSparksManager.Ins.SendLogEvent("FindMatch", list, response => {
+        GameSparksManager.Ins.SendLogEvent("FindMatch", data, response => {
             // The isAIGame field is stored only once the request answers.
             this.isAIGame = isAIGame;
         });
@@ -2787,18 +2787,18 @@ public class GameManager : MonoBehaviour
             Player.SkinID = response.ScriptData.GetInt("skinID").GetValueOrDefault(0);
 
             //Update stat adjust
-            var curLevel = PlayerPrefs.GetInt(GameSparksManager.Ins.PlayerID + "_lastLevel", 1);
+            var lastLevel = PlayerPrefs.GetInt(GameSparksManager.Ins.PlayerID + "_lastLevel", 1);
             // Events are indexed from level 2: reaching level 2 sends adjustLevelIDs[0]. With nine
             // IDs, only levels 2 to 10 send; above that neither the event nor _lastLevel changes.
             // A jump of several levels sends only the event for the new level. Rank below works
             // the same way.
-            if (Player.Level > curLevel && adjustLevelIDs.Length > Player.Level - 2) {
+            if (Player.Level > lastLevel && adjustLevelIDs.Length > Player.Level - 2) {
                 PlayerPrefs.SetInt(GameSparksManager.Ins.PlayerID + "_lastLevel", Player.Level);
                 AdjustManager.SendEvent(adjustLevelIDs[Player.Level - 2], string.Empty);
             }
 
-            var curRank = PlayerPrefs.GetInt(GameSparksManager.Ins.PlayerID + "_lastRank", 1);
-            if (Player.Rank > curRank && adjustRankIDs.Length > Player.Rank - 2) {
+            var lastRank = PlayerPrefs.GetInt(GameSparksManager.Ins.PlayerID + "_lastRank", 1);
+            if (Player.Rank > lastRank && adjustRankIDs.Length > Player.Rank - 2) {
                 PlayerPrefs.SetInt(GameSparksManager.Ins.PlayerID + "_lastRank", Player.Rank);
                 AdjustManager.SendEvent(adjustRankIDs[Player.Rank - 2], string.Empty);
             }
@@ -2858,12 +2858,12 @@ public class GameManager : MonoBehaviour
                 for (int i = 0; i < 6; i++)
                 {
                     var list = new List<GameDB.UpgradeCost>();
-                    foreach (GSData data2 in upgradeCosts.GetGSDataList("tier" + (i + 1)))
+                    foreach (GSData costData in upgradeCosts.GetGSDataList("tier" + (i + 1)))
                     {
                         list.Add(new GameDB.UpgradeCost()
                         {
-                            CurrencyID = data2.GetString("type"),
-                            Value = data2.GetInt("amount").GetValueOrDefault(0)
+                            CurrencyID = costData.GetString("type"),
+                            Value = costData.GetInt("amount").GetValueOrDefault(0)
                         });
                     }
                     GameDB.ins.UpgradeCosts.Add(list);
@@ -3008,10 +3008,10 @@ public class GameManager : MonoBehaviour
                     {
                         // In card mode, a click on a mage opens the emote wheel and a click on an
                         // emote fires it; a click on anything else closes the wheel.
-                        RaycastHit2D[] collider = Physics2D.RaycastAll(Camera.main.ScreenToWorldPoint(Input.mousePosition), Vector3.forward);
-                        if (collider != null)
+                        RaycastHit2D[] hits = Physics2D.RaycastAll(Camera.main.ScreenToWorldPoint(Input.mousePosition), Vector3.forward);
+                        if (hits != null)
                         {
-                            foreach (RaycastHit2D hit in collider)
+                            foreach (RaycastHit2D hit in hits)
                             {
                                 if (hit.transform == null)
                                     continue;
