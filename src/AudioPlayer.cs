@@ -13,7 +13,7 @@ public class AudioPlayer : MonoBehaviour {
     float defaultMusicVolume = 1;
     float defaultSFXVolume = 1;
 
-    AudioGroup tempGroup = new AudioGroup();
+    AudioGroup currentTrack = new AudioGroup();
     Coroutine nextSong;
 
     /// <summary>
@@ -31,7 +31,7 @@ public class AudioPlayer : MonoBehaviour {
     public void SetMusic(AudioClip loopingClip, AudioClip introClip = null)
     {
         // Asking again for the track already playing does nothing, so it does not start over.
-        if(tempGroup.LoopingClip != null && tempGroup.LoopingClip == loopingClip)
+        if(currentTrack.LoopingClip != null && currentTrack.LoopingClip == loopingClip)
         {
             return;
         }
@@ -45,10 +45,10 @@ public class AudioPlayer : MonoBehaviour {
             MusicSource.volume = 0;
         }
 
-        tempGroup.IntroClip = introClip;
-        tempGroup.LoopingClip = loopingClip;
+        currentTrack.IntroClip = introClip;
+        currentTrack.LoopingClip = loopingClip;
 
-        if (tempGroup.IntroClip == null)
+        if (currentTrack.IntroClip == null)
         {
             MusicSource.clip = loopingClip;
             MusicSource.loop = true;
@@ -66,7 +66,7 @@ public class AudioPlayer : MonoBehaviour {
         if (nextSong != null)
             StopCoroutine(nextSong);
 
-        if (tempGroup.IntroClip != null)
+        if (currentTrack.IntroClip != null)
         {
             float timer = (MusicSource.clip.samples - MusicSource.timeSamples) * (1.0f / MusicSource.clip.frequency);
             // The intro length takes the place of the remaining-samples value worked out just
@@ -82,11 +82,11 @@ public class AudioPlayer : MonoBehaviour {
         // Uses real time so a changed Time.timeScale does not hold back the switch to the loop.
         yield return new WaitForSecondsRealtime(timer);
 
-        if(tempGroup != null && tempGroup.LoopingClip != null)
+        if(currentTrack != null && currentTrack.LoopingClip != null)
         {
             MusicSource.Stop();
 
-            MusicSource.clip = tempGroup.LoopingClip;
+            MusicSource.clip = currentTrack.LoopingClip;
             MusicSource.loop = true;
             MusicSource.Play();
         }

@@ -73,10 +73,10 @@ public class DiceManager : MonoBehaviour {
 
         List<DiceAnimation> tempDiceList = isPlayerDice ? rolledPlayerDice : rolledOpponentDice;
 
-        DiceAnimation dicePrefab = null;
+        DiceAnimation existingDice = null;
 
-        dicePrefab = tempDiceList.Find(d => d.Data != null && d.Data.RefID == dice.RefID);
-        if (dicePrefab != null) {
+        existingDice = tempDiceList.Find(d => d.Data != null && d.Data.RefID == dice.RefID);
+        if (existingDice != null) {
             Debug.LogWarning("We already have this dice");
             yield break;
         }

@@ -83,14 +83,14 @@ public class GameDB : MonoBehaviour {
     /// Static, so subscribers stay attached across scenes and must unsubscribe themselves.
     /// </summary>
     public static System.Action OnCurrencyUpdated;
-    private int currency1, currency2, currency3, currency4;
+    private int currency1, craftingMat1, craftingMat2, craftingMat3;
     /// <summary>
     /// Every setter raises OnCurrencyUpdated, including each += in AddCurrency.
     /// </summary>
     public int Currency1 { get { return currency1; } set { currency1 = value; if(OnCurrencyUpdated!=null){OnCurrencyUpdated();} } }
-    public int CraftingMat1 { get { return currency2; } set { currency2 = value; if(OnCurrencyUpdated!=null){OnCurrencyUpdated();} } }
-    public int CraftingMat2 { get { return currency3; } set { currency3 = value; if(OnCurrencyUpdated!=null){OnCurrencyUpdated();} } }
-    public int CraftingMat3 { get { return currency4; } set { currency4 = value; if(OnCurrencyUpdated!=null){OnCurrencyUpdated();} } }
+    public int CraftingMat1 { get { return craftingMat1; } set { craftingMat1 = value; if(OnCurrencyUpdated!=null){OnCurrencyUpdated();} } }
+    public int CraftingMat2 { get { return craftingMat2; } set { craftingMat2 = value; if(OnCurrencyUpdated!=null){OnCurrencyUpdated();} } }
+    public int CraftingMat3 { get { return craftingMat3; } set { craftingMat3 = value; if(OnCurrencyUpdated!=null){OnCurrencyUpdated();} } }
 
     public enum CurrencyTypes { GEMS, CRAFTINGMAT1, CRAFTINGMAT2, CRAFTINGMAT3 }
 

@@ -91,11 +91,11 @@ public class HorizontalSnap : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
     {
         if (needsFakeHolder)
         {
-            GameObject fakeTransform = GameObject.Instantiate(FakeHolderPrefab, Container);
+            GameObject fakeHolder = GameObject.Instantiate(FakeHolderPrefab, Container);
             // With a fake holder the list tracks the holder, not the child; RemoveChild relies on
             // this to destroy the holder.
-            child.SetParent(fakeTransform.transform, false);
-            children.Add(fakeTransform);
+            child.SetParent(fakeHolder.transform, false);
+            children.Add(fakeHolder);
         }
         else
         {

@@ -161,13 +161,13 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 
 		for (int i = 0; i < GameManager.ins.Inventory.Equipment.Count; i++)
 		{
-			var _player = GameManager.ins.Inventory.Equipment[i];
+			var _entry = GameManager.ins.Inventory.Equipment[i];
 
-			var item = GameManager.ins.AllEquipment.Find(e => e.ID == _player.id);
+			var item = GameManager.ins.AllEquipment.Find(e => e.ID == _entry.id);
 
 			if (item == null) continue;
 
-			if (_player.isEquipped == false) continue;
+			if (_entry.isEquipped == false) continue;
 
 			UIEquipmentInfo info = null;
 			switch (item.Type)
@@ -181,8 +181,8 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 					// shifted by 3 onto the bottom row.
 					info.transform.localPosition = new Vector3(-screenWidth / 3 + (int)item.Type * posOffset, TopPosY, 0);
 
-					info.SetData(item, _player.tier, _player.level);
-					info.RefID = _player.refID;
+					info.SetData(item, _entry.tier, _entry.level);
+					info.RefID = _entry.refID;
 
 					equippedItems.Add(info);
 					break;
@@ -193,8 +193,8 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 					info.transform.localPosition = new Vector3(-screenWidth / 3 + ((int)item.Type - 3) * posOffset, BottomPosY
 						, 0);
 
-					info.SetData(item, _player.tier, _player.level);
-					info.RefID = _player.refID;
+					info.SetData(item, _entry.tier, _entry.level);
+					info.RefID = _entry.refID;
 
 					equippedItems.Add(info);
 					break;
@@ -204,7 +204,7 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 			// has not opened yet show the new tag.
 			if (item.Type == EquipmentData.EquipmentTypes.PET || item.Type == EquipmentData.EquipmentTypes.COSMETIC)
 			{
-				PlayerPrefs.SetInt(Singleton<GameSparksManager>.Ins.PlayerID + "_itemSeen_" + _player.refID, 1);
+				PlayerPrefs.SetInt(Singleton<GameSparksManager>.Ins.PlayerID + "_itemSeen_" + _entry.refID, 1);
 			}
 		}
 
@@ -258,9 +258,9 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 
 		for (int i = 0; i < GameManager.ins.Inventory.Equipment.Count; i++)
 		{
-			var _player = GameManager.ins.Inventory.Equipment[i];
+			var _entry = GameManager.ins.Inventory.Equipment[i];
 
-			var item = GameManager.ins.AllEquipment.Find(e => e.ID == _player.id);
+			var item = GameManager.ins.AllEquipment.Find(e => e.ID == _entry.id);
 
 			if (item == null) continue;
 			if (item.Type != type) continue;
@@ -269,8 +269,8 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 			// tile.
 			UIEquipmentInfo info = Instantiate((int)type >= 3 ? EquipmentInfoSmall : EquipmentInfoSmall, Table.transform);
 			info.transform.localPosition = Vector3.zero;
-			info.SetData(item, _player.tier, _player.level);
-			info.RefID = _player.refID;
+			info.SetData(item, _entry.tier, _entry.level);
+			info.RefID = _entry.refID;
 			SnapList.AddChild(info.transform, false, true);
 
 			availableItems.Add(info);
@@ -281,7 +281,7 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 			bool _isNew = PlayerPrefs.GetInt(Singleton<GameSparksManager>.Ins.PlayerID + "_itemSeen_" + info.RefID, 0) == 0;
 			info.SetNew(_isNew);
 
-			if (_player.isEquipped == true)
+			if (_entry.isEquipped == true)
 			{
 				info.SetEquipped(true);
 				info.SetGlow(true);
@@ -772,15 +772,15 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 						  PlayerPrefs.DeleteKey(Singleton<GameSparksManager>.Ins.PlayerID + "_itemSeen_" + newSelectedItem.RefID);
 
 						  var rewards = new List<GameDB.UpgradeCost>();
-						  var cost = response.ScriptData.GetIntList("resources");
-						  for (int i = 0; i < cost.Count; i++)
+						  var resources = response.ScriptData.GetIntList("resources");
+						  for (int i = 0; i < resources.Count; i++)
 						  {
 							  // Reward amounts come back as an ordered int list. Index i maps to
 							  // currency "craftingMat" + (i+1), so index 0 is craftingMat1.
 							  GameDB.ins.AddCurrency(Helper.ConvertStringToEnum<GameDB.CurrencyTypes>("craftingMat" + (i + 1))
-								, cost[i]);
+								, resources[i]);
 
-							  rewards.Add(new GameDB.UpgradeCost() { CurrencyID = "craftingMat" + (i + 1), Value = cost[i] });
+							  rewards.Add(new GameDB.UpgradeCost() { CurrencyID = "craftingMat" + (i + 1), Value = resources[i] });
 						  }
 
 						  ResourceRewards.gameObject.SetActive(true);
@@ -860,13 +860,13 @@ public class UIEquipmentPanel : MonoBehaviour, IInputHandler
 						DisplayAvailableItems(currentType);
 
 						var rewards = new List<GameDB.UpgradeCost>();
-						var cost = response.ScriptData.GetIntList("resources");
-						for (int i = 0; i < cost.Count; i++)
+						var resources = response.ScriptData.GetIntList("resources");
+						for (int i = 0; i < resources.Count; i++)
 						{
 							GameDB.ins.AddCurrency(Helper.ConvertStringToEnum<GameDB.CurrencyTypes>("craftingMat" + (i + 1))
-							  , cost[i]);
+							  , resources[i]);
 
-							rewards.Add(new GameDB.UpgradeCost() { CurrencyID = "craftingMat" + (i + 1), Value = cost[i] });
+							rewards.Add(new GameDB.UpgradeCost() { CurrencyID = "craftingMat" + (i + 1), Value = resources[i] });
 						}
 
 						ResourceRewards.gameObject.SetActive(true);

@@ -158,12 +158,12 @@ public class UIInventory : MonoBehaviour
         size = GetComponent<RectTransform>().rect.width;
 
         int x = 0;
-        int diff = 3;
+        int columns = 3;
         float space = 3f;
         // Three columns per row; e.g. a width of 900 gives 900/3 - 3 = 297 per cell.
-        float gridSize = (size / diff) - space;
+        float gridSize = (size / columns) - space;
 
-        int rows = Mathf.CeilToInt((float)GameManager.ins.AllCards.Count / (float)diff);
+        int rows = Mathf.CeilToInt((float)GameManager.ins.AllCards.Count / (float)columns);
 
         for (int i = 0; i < GameManager.ins.AllCards.Count; i++)
         {
@@ -183,7 +183,7 @@ public class UIInventory : MonoBehaviour
             c.SetData(cardData, null, 0, 0, false);
             // Slots 0-2 form the top row and slots 3-5 form a second row CardPosGap lower; each
             // page of six uses the same positions.
-            Vector3 targetPos = new Vector3(space * 1.5f - (size / 2f) + gridSize * (x - (x >= 3 ? diff : 0)) + (gridSize / 2f), CardPosY - (x >= 3 ? CardPosGap : 0), 0);
+            Vector3 targetPos = new Vector3(space * 1.5f - (size / 2f) + gridSize * (x - (x >= 3 ? columns : 0)) + (gridSize / 2f), CardPosY - (x >= 3 ? CardPosGap : 0), 0);
 
             c.transform.localScale = Vector3.one * CardScale;
             c.transform.localPosition = targetPos;
@@ -209,7 +209,7 @@ public class UIInventory : MonoBehaviour
 
         // The division is integer before the cast; e.g. 13 cards gives (13 - 1)/6 = 2, so pages
         // 0..2 are reachable, and 12 cards give pages 0..1.
-        maxPages = Mathf.CeilToInt((float)((cardList.Count - 1) / (diff * 2)));
+        maxPages = Mathf.CeilToInt((float)((cardList.Count - 1) / (columns * 2)));
 
         // Clamps the page when filtering shrinks the list.
         if (pageIndex > maxPages)

@@ -481,7 +481,7 @@ public class UIItemGame : MonoBehaviour, IInputHandler
                 var wonPrizeData = response.ScriptData.GetGSData("wonPrize"); // Null if the roll fails
                 // Tier before this roll. Thresholds and the altar are only rebuilt when the server
                 // moves to a different tier.
-                int tempInt = this.currentTier;
+                int previousTier = this.currentTier;
                 this.currentTier = response.ScriptData.GetInt("currentTier") ?? 0;
                 // Both key arrays have six entries, so the server's currentTier must be 1 to 6
                 // here.
@@ -489,7 +489,7 @@ public class UIItemGame : MonoBehaviour, IInputHandler
                     AdjustManager.SendEvent(adjustRollKeys[currentTier - 1], "Item Game T" + currentTier + " Roll");
                 else
                     AdjustManager.SendEvent(adjustReRollKeys[currentTier - 1], "Item Game T" + currentTier + " Reroll");
-                if(currentTier != tempInt)
+                if(currentTier != previousTier)
                 {
                     setThresholds();
                     updateText();
@@ -499,17 +499,17 @@ public class UIItemGame : MonoBehaviour, IInputHandler
                 freeAdRoll = false;
                 if(wonPrizeData != null)
                 {
-                    EquipmentData server_e = GameManager.ins.AllEquipment.Find(e => e.ID == wonPrizeData.GetString("id"));
-                    if(server_e == null)
+                    EquipmentData serverEquipment = GameManager.ins.AllEquipment.Find(e => e.ID == wonPrizeData.GetString("id"));
+                    if(serverEquipment == null)
                         Debug.Log("Couldn't find server equipment with id " + wonPrizeData.GetString("id"));
                     else
                     {
                         // Tier and Level below are written to the copy returned by Helper.DeepCopy,
                         // not to the AllEquipment entry itself.
-                        wonPrize = Helper.DeepCopy(server_e);
+                        wonPrize = Helper.DeepCopy(serverEquipment);
                         wonPrize.Tier = wonPrizeData.GetInt("tier") ?? 0;
                         wonPrize.Level = wonPrizeData.GetInt("level") ?? 1;
-                        wonPrize.SetID = server_e.SetID;
+                        wonPrize.SetID = serverEquipment.SetID;
                     }
                 }
 

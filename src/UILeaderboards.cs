@@ -76,11 +76,11 @@ public class UILeaderboards : MonoBehaviour, IInputHandler
         switch (type)
         {
             case LeaderboardTypes.TOP:
-                var rest = new LeaderboardDataRequest();
-                rest.SetEntryCount(entriesPerPage);
-                rest.SetLeaderboardShortCode("TotalRP_LB");
-                rest.SetOffset(offset);
-                rest.Send((response) =>
+                var request = new LeaderboardDataRequest();
+                request.SetEntryCount(entriesPerPage);
+                request.SetLeaderboardShortCode("TotalRP_LB");
+                request.SetOffset(offset);
+                request.Send((response) =>
                 {
                     if (type != LeaderboardTypes.TOP)
                         return;
@@ -135,11 +135,11 @@ public class UILeaderboards : MonoBehaviour, IInputHandler
                 // disabled.
                 ButtonNext.gameObject.SetActive(false);
                 ButtonPrevious.gameObject.SetActive(false);
-                var arest = new AroundMeLeaderboardRequest();
-                arest.SetLeaderboardShortCode("TotalRP_LB");
+                var aroundMeRequest = new AroundMeLeaderboardRequest();
+                aroundMeRequest.SetLeaderboardShortCode("TotalRP_LB");
                 // Asks for half a page; with entriesPerPage 10 this requests 5.
-                arest.SetEntryCount(entriesPerPage / 2);
-                arest.Send((response) =>
+                aroundMeRequest.SetEntryCount(entriesPerPage / 2);
+                aroundMeRequest.Send((response) =>
                 {
                     if (type != LeaderboardTypes.AROUND_ME)
                         return;

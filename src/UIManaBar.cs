@@ -52,17 +52,17 @@ public class UIManaBar : MonoBehaviour
 				manaBlips.Add(e);
 			}
 
-			float posX = 20f;
+			float blipSpacing = 20f;
 			for (int i = 0; i < manaBlips.Count; i++)
 			{
 				UIManaBlip e = manaBlips[i];
 				e.Blip.SetActive(GameManager.ins.Player.CurMana > i);
 				// Centres the row on x = 0 with 20 spacing; with 4 blips they sit at -30, -10, 10
 				// and 30.
-				e.transform.localPosition = new Vector2((manaBlips.Count / 2f * -posX) + (i * posX) + (posX / 2), 1);
+				e.transform.localPosition = new Vector2((manaBlips.Count / 2f * -blipSpacing) + (i * blipSpacing) + (blipSpacing / 2), 1);
 			}
 			// Places the text 20 left of the row's left edge; with 4 blips that is x = -60.
-			ManaText.transform.localPosition = new Vector2((manaBlips.Count / 2f * -posX) - 20, -10);
+			ManaText.transform.localPosition = new Vector2((manaBlips.Count / 2f * -blipSpacing) - 20, -10);
 		}
 		ManaText.text = string.Format("{0}/{1}", GameManager.ins.Player.CurMana, GameManager.ins.Player.MaxMana);
 		ManaText.enabled = true;

@@ -12,7 +12,7 @@ public class UIOptions : MonoBehaviour, IInputHandler
 {
 	public List<Toggle> UserNameToggles = new List<Toggle>();
 	public List<TextMeshProUGUI> UserNameToggleTexts = new List<TextMeshProUGUI>();
-	private int tempIndex;
+	private int displayNameIndexOnOpen;
 	public GameObject PrivacyButton;
 
 	public void ShowPanel()
@@ -20,7 +20,7 @@ public class UIOptions : MonoBehaviour, IInputHandler
 		// The toggle list must cover DisplayNameIndex, or this throws.
 		UserNameToggles[Singleton<GameSparksManager>.Ins.DisplayNameIndex].isOn = true;
 		// Remembers the index at open time so HidePanel can tell whether the choice changed.
-		tempIndex = Singleton<GameSparksManager>.Ins.DisplayNameIndex;
+		displayNameIndexOnOpen = Singleton<GameSparksManager>.Ins.DisplayNameIndex;
 
 		var currentState = PlayerPrefs.GetString(PrivacyConsentHandler.playerPrefKey, string.Empty);
         // The privacy button is hidden when the stored consent state is NotNeeded or
@@ -59,7 +59,7 @@ public class UIOptions : MonoBehaviour, IInputHandler
 		{
 			// Sends the name change to the server only when the selection differs from the one
 			// seen on open.
-			if (UserNameToggles[i].isOn && tempIndex != i)
+			if (UserNameToggles[i].isOn && displayNameIndexOnOpen != i)
 			{
 				Singleton<GameSparksManager>.Ins.DisplayNameIndex = i;
 

@@ -32,9 +32,9 @@ public class UITimer : MonoBehaviour
     {
         maxTime = time;
     }
-    public void StartTimer(int maxTime, string timestamp)
+    public void StartTimer(int remainingTime, string timestamp)
     {
-        curTime = maxTime;
+        curTime = remainingTime;
         this.timestamp = timestamp;
 
         var sparkEmission = TimerSparks.emission;

@@ -73,7 +73,7 @@ public class d6Animation: MonoBehaviour {
 
 	void setRandomRotation() {
         // A spread of 10 gives a yaw anywhere from -10 to +10 degrees around the holder's up axis.
-        float rng = Random.Range(-randomRotationSpread, +randomRotationSpread);
-         meshHolder.transform.Rotate(0.0f, rng, 0.0f);
+        float randomRotation = Random.Range(-randomRotationSpread, +randomRotationSpread);
+         meshHolder.transform.Rotate(0.0f, randomRotation, 0.0f);
     }
 }
