@@ -183,7 +183,7 @@ public class UIInventory : MonoBehaviour
             c.SetData(cardData, null, 0, 0, false);
             // Slots 0-2 form the top row and slots 3-5 form a second row CardPosGap lower; each
             // page of six uses the same positions.
-            Vector3 targetPos = new Vector3(space * 1.5f - (size / 2f) + gridSize * (x - (x >= 3 ? columns : 0)) + (gridSize / 2f), CardPosY - (x >= 3 ? CardPosGap : 0), 0);
+            Vector3 targetPos = new Vector3(space * 1.5f - (size / 2f) + gridSize * (x - (x >= columns ? columns : 0)) + (gridSize / 2f), CardPosY - (x >= columns ? CardPosGap : 0), 0);
 
             c.transform.localScale = Vector3.one * CardScale;
             c.transform.localPosition = targetPos;
@@ -203,8 +203,8 @@ public class UIInventory : MonoBehaviour
             // x wraps every six cards, so cards on different pages share positions and only the
             // active page shows.
             x++;
-            if (x >= 6)
-                x -= 6;
+            if (x >= cardsPerPage)
+                x -= cardsPerPage;
         }
 
         // The division is integer before the cast; e.g. 13 cards gives (13 - 1)/6 = 2, so pages
