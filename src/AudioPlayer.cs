@@ -68,17 +68,13 @@ public class AudioPlayer : MonoBehaviour {
 
         if (currentTrack.IntroClip != null)
         {
-            float timer = (MusicSource.clip.samples - MusicSource.timeSamples) * (1.0f / MusicSource.clip.frequency);
-            // The intro length takes the place of the remaining-samples value worked out just
-            // above.
-            timer = introClip.length;
+            float timer = introClip.length;
             nextSong = StartCoroutine(WaitForNextSong(timer));
         }
     }
 
     IEnumerator WaitForNextSong(float timer)
     {
-        float timeSinceStart = Time.realtimeSinceStartup;
         // Uses real time so a changed Time.timeScale does not hold back the switch to the loop.
         yield return new WaitForSecondsRealtime(timer);
 

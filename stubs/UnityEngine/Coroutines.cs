@@ -42,7 +42,7 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    /// <summary>Real time is the player's game time here (Time.realtimeSinceStartup).</summary>
+    /// <summary>Real time is the player's game time here.</summary>
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly double until;

@@ -15,8 +15,6 @@ namespace UnityEngine
         public static float deltaTime => Player.FrameTime;
         public static float unscaledDeltaTime => Player.FrameTime;
         public static float time => (float)Engine.time;
-        /// <summary>Game time: the player has no other clock.</summary>
-        public static float realtimeSinceStartup => (float)Engine.time;
     }
 
     public enum KeyCode

@@ -37,8 +37,6 @@ namespace UnityEngine
         public AudioClip(float length) { this.length = length; }
 
         public float length { get; }
-        public int frequency => 44100;
-        public int samples => (int)(length * frequency);
     }
 
     /// <summary>Records what plays; no sound comes out.</summary>
@@ -56,8 +54,6 @@ namespace UnityEngine
 
         /// <summary>From Play until Stop, or until a clip that does not loop has run its length.</summary>
         public bool isPlaying => playing && (loop || clip == null || Engine.time - startTime < clip.length);
-
-        public int timeSamples => clip == null || !isPlaying ? 0 : (int)((Engine.time - startTime) * clip.frequency) % Math.Max(1, clip.samples);
 
         public void Play()
         {
