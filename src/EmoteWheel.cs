@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Handles the gameobject instance of the emi wheel.
+/// Handles the gameobject instance of the emote wheel.
 /// </summary>
 public class EmoteWheel : MonoBehaviour
 {

@@ -18,7 +18,7 @@ public class HorizontalSnap : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
     public Button ButtonBack; // button to go back
     public GameObject SwipeText; // the text that says the user can swipe. Disable on certain conditions
     public bool ForceLeft; // force align left?
-    public GameObject FakeHolderPrefab; // a fake holder animateed it. Animation.
+    public GameObject FakeHolderPrefab; // the holder a child is put in when AddChild is asked for one
 
     private int index;
     private float childSize;

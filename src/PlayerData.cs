@@ -67,8 +67,8 @@ public class PlayerData
 
         flatBonus *= percentBonus;
 
-        // Only the unscaled base is removed, so the base's share of the percent bonus stays. In
-        // the example 22.5 - 10 = 12.5, not 7.5.
+        // Only the unscaled base is removed, so the base's share of the percent bonus stays: with
+        // a base of 10, +5 fixed and +50 percent, (10 + 5) * 1.5 - 10 = 12.5, not 7.5.
         if (!includeBaseDamage)
             flatBonus -= AttackDamage;
 
